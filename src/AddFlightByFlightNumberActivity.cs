@@ -80,7 +80,7 @@ namespace Elvevik
       SelectAirlineActivity.Airline = _airline;
       Intent intent = new Intent(this, typeof(SelectAirlineActivity));
       StartActivityForResult(intent, 1);
-      OverridePendingTransition(Resource.Animation.slide_up, Resource.Animation.Fadeout);
+      OverridePendingTransition(Resource.Animation.slide_up, Resource.Animation.fadeout);
     }
   }
 }

@@ -201,7 +201,7 @@ namespace Elvevik
             GetNewerFlights();
             break;
 
-          case AirportFlight.Behavior.FlightDetails:
+          case AirportFlight.Behavior.FlightInfo:
             adapter.SelectFlight(item);
             IElvevikService service = new ElvevikService(this.FilesDir.Path);
             // The details screen opens only once the airline logo has loaded, and is given the
@@ -212,7 +212,7 @@ namespace Elvevik
               Intent intent = new Intent(this, typeof(FlightDetailsActivity));
               FlightDetailsActivity.InitializeForStarting(e.Result, item);
               StartActivityForResult(intent, 0);
-              OverridePendingTransition(Resource.Animation.slide_up, Resource.Animation.Fadeout);
+              OverridePendingTransition(Resource.Animation.slide_up, Resource.Animation.fadeout);
             };
             ShowProgressBar(true);
             service.GetAirlineLogo(item.Logo);
@@ -497,7 +497,7 @@ namespace Elvevik
       {
         AirportFlight item = (AirportFlight)adapter[index];
 
-        if (item.BehavesAs == AirportFlight.Behavior.FlightDetails)
+        if (item.BehavesAs == AirportFlight.Behavior.FlightInfo)
         {
           dateToShow = item.GetScheduledTime();
         }
@@ -513,7 +513,7 @@ namespace Elvevik
           {
             item = (AirportFlight)adapter[1];
 
-            if (item.BehavesAs == AirportFlight.Behavior.FlightDetails)
+            if (item.BehavesAs == AirportFlight.Behavior.FlightInfo)
             {
               dateToShow = item.GetScheduledTime();
             }

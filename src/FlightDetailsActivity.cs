@@ -9,7 +9,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Support.Design.Widget;
 using Android.Support.V4.Widget;
-using Android.Support.V4.View;
 using Android.Support.V7.Widget;
 using Android.Widget;
 using Android.Views;

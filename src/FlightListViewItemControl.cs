@@ -66,11 +66,11 @@ namespace Elvevik
 
             // The colour is set even on non-flight rows, where the view is hidden anyway.
             _viewStatus.SetBackgroundColor(_flight.StatusColor);
-            _viewStatus.Visibility = _flight.BehavesAs == AirportFlight.Behavior.Flight ? ViewStates.Visible : ViewStates.Gone;
-            _layoutTimes.Visibility = _flight.BehavesAs == AirportFlight.Behavior.Flight ? ViewStates.Visible : ViewStates.Gone;
-            _layoutCityFlightNumber.Visibility = _flight.BehavesAs == AirportFlight.Behavior.Flight ? ViewStates.Visible : ViewStates.Gone;
+            _viewStatus.Visibility = _flight.BehavesAs == AirportFlight.Behavior.FlightInfo ? ViewStates.Visible : ViewStates.Gone;
+            _layoutTimes.Visibility = _flight.BehavesAs == AirportFlight.Behavior.FlightInfo ? ViewStates.Visible : ViewStates.Gone;
+            _layoutCityFlightNumber.Visibility = _flight.BehavesAs == AirportFlight.Behavior.FlightInfo ? ViewStates.Visible : ViewStates.Gone;
 
-            if (_flight.BehavesAs == AirportFlight.Behavior.Flight)
+            if (_flight.BehavesAs == AirportFlight.Behavior.FlightInfo)
             {
                 string timeFormat = ElvevikApp.Database.Use24HourClock ? "HH:mm" : "h:mm tt";
 
@@ -110,7 +110,7 @@ namespace Elvevik
                 _lblCity.SetTextColor(Color.ParseColor(foreColor));
             }
 
-            _layoutRoot.SetBackgroundResource(flight.BehavesAs == AirportFlight.Behavior.Flight && flight.Selected ? Resource.Drawable.CtrlFlightRowBackgroundSelected : Resource.Drawable.CtrlFlightRowBackground);
+            _layoutRoot.SetBackgroundResource(flight.BehavesAs == AirportFlight.Behavior.FlightInfo && flight.Selected ? Resource.Drawable.CtrlFlightRowBackgroundSelected : Resource.Drawable.CtrlFlightRowBackground);
             _layoutButton.Visibility = (_flight.BehavesAs == AirportFlight.Behavior.GetEarlierFlightsButton || _flight.BehavesAs == AirportFlight.Behavior.GetLaterFlightsButton ? ViewStates.Visible : ViewStates.Gone);
             // Text is set on every row but seen only on button rows. Any row that is not the
             // earlier button reads "later".

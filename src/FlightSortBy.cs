@@ -1,12 +1,10 @@
 using Android.App;
 using Android.Content.PM;
-using Android.Media;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.Graphics;
-using SQLite;
 using Android.Util;
 using Java.Lang;
 

@@ -1,14 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Android.Database.Sqlite;
-using Android.Locations;
-using Android.Media;
 using Android.OS;
-using Elvevik.Parsers;
 using Java.IO;
 using Java.Lang;
-using Java.Util.Concurrent;
-using Java.Text;
 using Newtonsoft.Json;
 using Android.Util;
 using Android.Runtime;

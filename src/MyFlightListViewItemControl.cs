@@ -92,7 +92,7 @@ namespace Elvevik
             _flight = vm.FlightInfo;
 
             _lblDateIndicator.Visibility = (vm.BehavesAs == FlightInfoViewModel.Behavior.DateSeparator) ? ViewStates.Visible : ViewStates.Gone;
-            _cardViewMyFlight.Visibility = (vm.BehavesAs == FlightInfoViewModel.Behavior.MyFlightEntry) ? ViewStates.Visible : ViewStates.Gone;
+            _cardViewMyFlight.Visibility = (vm.BehavesAs == FlightInfoViewModel.Behavior.FlightInfo) ? ViewStates.Visible : ViewStates.Gone;
 
             if (vm.BehavesAs == FlightInfoViewModel.Behavior.DateSeparator) UpdateDateIndicator(vm);
             else UpdateFlightInfo(vm, cacheFolder);

@@ -179,7 +179,7 @@ namespace Elvevik
         {
             FlightInfoViewModel viewModel = (FlightInfoViewModel)_adapter.GetItemAt(position);
             // Separator rows carry no flight and are ignored.
-            if (viewModel.BehavesAs != FlightInfoViewModel.BehaveAs.FlightInfo)
+            if (viewModel.BehavesAs != FlightInfoViewModel.Behavior.FlightInfo)
                 return;
 
             FlightInfo flight = viewModel.FlightInfo;
@@ -497,7 +497,7 @@ namespace Elvevik
                 try
                 {
                     FlightInfoViewModel viewModel = (FlightInfoViewModel)_adapter[firstVisiblePosition];
-                    if (viewModel.BehavesAs == FlightInfoViewModel.BehaveAs.FlightInfo)
+                    if (viewModel.BehavesAs == FlightInfoViewModel.Behavior.FlightInfo)
                     {
                         FlightSortBy sortBy = FlightSortBy.DepartureTime;
                         bool ascending = true;

@@ -9,7 +9,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Support.Design.Widget;
 using Android.Support.V4.Content;
-using Android.Text.Method;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
