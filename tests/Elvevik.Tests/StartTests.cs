@@ -60,6 +60,21 @@ namespace Elvevik.Tests
 		}
 
 		[Fact]
+		public void SettingsRowsFlipTheirSwitchesAndBackSavesThem()
+		{
+			var dataDir = TestPhone.NewDataDir();
+			var phone = TestPhone.Started(dataDir);
+			var screen = phone.Do("tap btnSettings", "tap tblRowUse24HourClock", "tap tblRowUseMetricUnits");
+			Assert.Contains("switchUse24HourClock Switch \"Use 24-hour clock\" [x]", screen);
+			Assert.Contains("switchUseMetricUnits Switch \"Use metric units\" [ ]", screen);
+			phone.Do("back");
+
+			screen = TestPhone.Started(dataDir).Do("tap btnSettings");
+			Assert.Contains("switchUse24HourClock Switch \"Use 24-hour clock\" [x]", screen);
+			Assert.Contains("switchUseMetricUnits Switch \"Use metric units\" [ ]", screen);
+		}
+
+		[Fact]
 		public void ExceptionOnTheUiThreadIsLoggedAndTheAppGoesOn()
 		{
 			var dataDir = TestPhone.NewDataDir();
