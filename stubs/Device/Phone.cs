@@ -69,7 +69,11 @@ namespace Device
 					edit.Text = rest;
 					break;
 				case "item":
-					Find<ListView>(arg).ClickRow(int.Parse(rest));
+					var list = Find<ListView>(arg);
+					var row = int.Parse(rest);
+					if (row < 0 || row >= list.Rows.Count)
+						throw new PhoneException($"{arg} has no row {row}.");
+					list.ClickRow(row);
 					break;
 				case "menu":
 					var item = activity.OptionsMenu.FindItem(Host.ResourceId("Id", arg));
