@@ -194,7 +194,7 @@ namespace Elvevik {
 							var code = parts[0];
 							var name = parts[1];
 							var areaCode = parts[2];
-							result.Add(new Airport(code, name, areaCode));
+							result.Add(new Airport(name, areaCode, code));
 						}
 					}
 

@@ -128,8 +128,12 @@ namespace Elvevik
 		}
 		public void RemoveFlight(FlightInfo flight)
 		{
-			// Single throws if the flight is not present by reference or appears twice.
-			var curr = _items.Single(p => p.FlightInfo == flight);
+			// The flight is identified as in UpdateFlight, since the caller's copy is another object.
+			var curr = _items.Single(
+				p => p.BehavesAs == FlightInfoViewModel.Behavior.FlightInfo &&
+					p.FlightInfo.DepartureAirport.Code == flight.DepartureAirport.Code &&
+					p.FlightInfo.ArrivalAirport.Code == flight.ArrivalAirport.Code &&
+					p.FlightInfo.DepartureTime.Scheduled.GetValueOrDefault() == flight.DepartureTime.Scheduled.GetValueOrDefault());
 			_items.Remove(curr);
 			NotifyDataSetChanged();
 		}
