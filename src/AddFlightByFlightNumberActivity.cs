@@ -8,14 +8,20 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace Elvevik
 {
   [Activity(Label = "Add Flight", ScreenOrientation = ScreenOrientation.Portrait, ConfigurationChanges = ConfigChanges.KeyboardHidden)]
-  internal class AddFlightByFlightNumberActivity : ElvevikActivity
+  internal class AddFlightByFlightNumberActivity : ElvevikActivity, AdapterView.IOnItemClickListener
   {
     private Airline _airline;
     private Button _btnSelectAirline;
+    private EditText _txtFlightNumber;
+    private Button _btnFindFlights;
+    private ListView _listViewFlights;
+    private FlightInfosAdapter _adapter;
 
     public static FlightInfo Flight { get; private set; }
 
@@ -71,6 +77,67 @@ namespace Elvevik
     {
       _btnSelectAirline = FindViewById<Button>(Resource.Id.buttonSelectAirline);
       _btnSelectAirline.Click += _btnSelectAirline_Click;          
+      _txtFlightNumber = FindViewById<EditText>(Resource.Id.editFlightNumber);
+      _btnFindFlights = FindViewById<Button>(Resource.Id.buttonFindFlights);
+      _btnFindFlights.Click += _btnFindFlights_Click;
+      _adapter = new FlightInfosAdapter(this, new List<FlightInfo>());
+      _listViewFlights = FindViewById<ListView>(Resource.Id.listViewFlights);
+      _listViewFlights.Adapter = _adapter;
+      _listViewFlights.OnItemClickListener = this;
+    }
+
+    public void OnItemClick(AdapterView parent, View view, int position, long id)
+    {
+      // Separator rows carry no flight and are ignored; a flight is handed back through Flight.
+      var viewModel = (FlightInfoViewModel)_adapter.GetItemAt(position);
+      if (viewModel.BehavesAs != FlightInfoViewModel.Behavior.FlightInfo)
+        return;
+
+      Flight = viewModel.FlightInfo;
+      OnBackPressed();
+    }
+
+    private void _btnFindFlights_Click(object sender, EventArgs e)
+    {
+      int flightNumber;
+
+      if (_airline == null || !int.TryParse(_txtFlightNumber.Text.Trim(), out flightNumber))
+      {
+        ShowStatusMessage(StatusMessageType.Warning, "Select an airline and enter a flight number.");
+        return;
+      }
+
+      if (_busyLevel != 0)
+      {
+        string msg = "Hang on - I'm busy!";
+        Toast.MakeText(this, msg, ToastLength.Short).Show();
+        Say(msg, "English");
+        return;
+      }
+
+      _busyLevel += 1;
+      HideKeyboard();
+      ShowProgressBar(true);
+      HideStatusMessage();
+
+      IElvevikService svc = new ElvevikService(this.FilesDir.Path);
+      svc.FindFlightsByNumberCompleted += Svc_FindFlightsByNumberCompleted;
+      svc.FindFlightsByNumber(_airline.Code, flightNumber);
+    }
+
+    private void Svc_FindFlightsByNumberCompleted(object sender, ElvevikServiceResponse<List<AirportFlight>> e)
+    {
+      _busyLevel--;
+      ShowProgressBar(false);
+      ((IElvevikService)sender).FindFlightsByNumberCompleted -= Svc_FindFlightsByNumberCompleted;
+
+      if (!e.Success || !string.IsNullOrEmpty(e.Error))
+      {
+        ShowStatusMessage(StatusMessageType.Failure, e.Error);
+        return;
+      }
+
+      _adapter.ReplaceContents(e.Result.Select(p => new FlightInfo(p)));
     }
 
     private void _btnSelectAirline_Click(object sender, EventArgs e)

@@ -510,8 +510,16 @@ namespace Elvevik
             if (int.TryParse(element, out timex))
                 scheduleArrival = DateTimeHelper.DateTimeFromUnixTime(timex);
 
+            // The status is read as the airport boards read it, since a flight shown or kept needs
+            // one.
+            string status = null;
+            parser = new StringParser(json);
+            if (!parser.skipToEndOf("\"generic\":{\"status\":{\"text\":\"") || !parser.extractTo("\"", ref status) || status.Length == 0)
+                return null;
+
             return new AirportFlight
             {
+                Status = Char.ToUpper(status[0]) + status.Substring(1),
                 Airline = airlineName,
                 Code = flightNumber,
                 FlightNumber = airlineCode2,

@@ -172,6 +172,17 @@ namespace Elvevik
                     if (ElvevikApp.AirportStack.Any())
                         GoToAirportInfoActivity();
                     break;
+
+                case ElvevikRequestCodes.AddFlightByFlightNumber:
+                    // The add screen hands back the chosen flight, or null when none was picked.
+                    if (AddFlightByFlightNumberActivity.Flight != null)
+                    {
+                        ElvevikApp.Database.AddMyFlight(AddFlightByFlightNumberActivity.Flight);
+                        ReloadFlightsList();
+                        _menu.FindItem(Resource.Id.delete).SetVisible(!_deleteMode && _adapter.Count > 0);
+                        _menu.FindItem(Resource.Id.refresh).SetVisible(!_deleteMode && _adapter.GetNonArrivedFlights().Any());
+                    }
+                    break;
             }
         }
 

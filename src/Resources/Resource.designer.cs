@@ -173,520 +173,526 @@ namespace Elvevik
 			public const int btnSettings = 2130903071;
 			
 			// aapt resource value: 0x7F030020
-			public const int buttonSelectAirline = 2130903072;
+			public const int buttonFindFlights = 2130903072;
 			
 			// aapt resource value: 0x7F030021
-			public const int CancelledArrivals = 2130903073;
+			public const int buttonSelectAirline = 2130903073;
 			
 			// aapt resource value: 0x7F030022
-			public const int CancelledDepartures = 2130903074;
+			public const int CancelledArrivals = 2130903074;
 			
 			// aapt resource value: 0x7F030023
-			public const int cardviewAircraftInfo = 2130903075;
+			public const int CancelledDepartures = 2130903075;
 			
 			// aapt resource value: 0x7F030024
-			public const int cardviewArrival = 2130903076;
+			public const int cardviewAircraftInfo = 2130903076;
 			
 			// aapt resource value: 0x7F030025
-			public const int cardviewDeparture = 2130903077;
+			public const int cardviewArrival = 2130903077;
 			
 			// aapt resource value: 0x7F030026
-			public const int cardviewFlightParms = 2130903078;
+			public const int cardviewDeparture = 2130903078;
 			
 			// aapt resource value: 0x7F030027
-			public const int cardViewMyFlight = 2130903079;
+			public const int cardviewFlightParms = 2130903079;
 			
 			// aapt resource value: 0x7F030028
-			public const int chkDelete = 2130903080;
+			public const int cardViewMyFlight = 2130903080;
 			
 			// aapt resource value: 0x7F030029
-			public const int chkSelectAll = 2130903081;
+			public const int chkDelete = 2130903081;
 			
 			// aapt resource value: 0x7F03002A
-			public const int chkSelectArrived = 2130903082;
+			public const int chkSelectAll = 2130903082;
 			
 			// aapt resource value: 0x7F03002B
-			public const int ctrlSearch = 2130903083;
+			public const int chkSelectArrived = 2130903083;
 			
 			// aapt resource value: 0x7F03002C
-			public const int DelayedArrivals = 2130903084;
+			public const int ctrlSearch = 2130903084;
 			
 			// aapt resource value: 0x7F03002D
-			public const int DelayedDepartures = 2130903085;
+			public const int DelayedArrivals = 2130903085;
 			
 			// aapt resource value: 0x7F03002E
-			public const int delete = 2130903086;
+			public const int DelayedDepartures = 2130903086;
 			
 			// aapt resource value: 0x7F03002F
-			public const int detailsImage = 2130903087;
+			public const int delete = 2130903087;
 			
 			// aapt resource value: 0x7F030030
-			public const int detailsImageFooter = 2130903088;
+			public const int detailsImage = 2130903088;
 			
 			// aapt resource value: 0x7F030031
-			public const int detailsImageTitle = 2130903089;
+			public const int detailsImageFooter = 2130903089;
 			
 			// aapt resource value: 0x7F030032
-			public const int editCtrl = 2130903090;
+			public const int detailsImageTitle = 2130903090;
 			
 			// aapt resource value: 0x7F030033
-			public const int fabAddFlight = 2130903091;
+			public const int editCtrl = 2130903091;
 			
 			// aapt resource value: 0x7F030034
-			public const int fabAddFlightByFlightNumber = 2130903092;
+			public const int editFlightNumber = 2130903092;
 			
 			// aapt resource value: 0x7F030035
-			public const int fabAddFlightSearchFlightNumber = 2130903093;
+			public const int fabAddFlight = 2130903093;
 			
 			// aapt resource value: 0x7F030036
-			public const int fabDeleteFlights = 2130903094;
+			public const int fabAddFlightByFlightNumber = 2130903094;
 			
 			// aapt resource value: 0x7F030037
-			public const int flightTimeCtrl = 2130903095;
+			public const int fabAddFlightSearchFlightNumber = 2130903095;
 			
 			// aapt resource value: 0x7F030038
-			public const int flighttimectrl = 2130903096;
+			public const int fabDeleteFlights = 2130903096;
 			
 			// aapt resource value: 0x7F030039
-			public const int frameLayout = 2130903097;
+			public const int flighttimectrl = 2130903097;
 			
 			// aapt resource value: 0x7F03003A
-			public const int imgAircraft = 2130903098;
+			public const int flightTimeCtrl = 2130903098;
 			
 			// aapt resource value: 0x7F03003B
-			public const int imgLogo = 2130903099;
+			public const int frameLayout = 2130903099;
 			
 			// aapt resource value: 0x7F03003C
-			public const int labelGetEarlierFlights = 2130903100;
+			public const int imgAircraft = 2130903100;
 			
 			// aapt resource value: 0x7F03003D
-			public const int labelGetLaterFlights = 2130903101;
+			public const int imgLogo = 2130903101;
 			
 			// aapt resource value: 0x7F03003E
-			public const int labelNoFlightsFound = 2130903102;
+			public const int labelGetEarlierFlights = 2130903102;
 			
 			// aapt resource value: 0x7F03003F
-			public const int layoutButton = 2130903103;
+			public const int labelGetLaterFlights = 2130903103;
 			
 			// aapt resource value: 0x7F030040
-			public const int layoutCityFlightNumber = 2130903104;
+			public const int labelNoFlightsFound = 2130903104;
 			
 			// aapt resource value: 0x7F030041
-			public const int layoutHeader = 2130903105;
+			public const int layoutButton = 2130903105;
 			
 			// aapt resource value: 0x7F030042
-			public const int layoutRoot = 2130903106;
+			public const int layoutCityFlightNumber = 2130903106;
 			
 			// aapt resource value: 0x7F030043
-			public const int layoutSplash = 2130903107;
+			public const int layoutHeader = 2130903107;
 			
 			// aapt resource value: 0x7F030044
-			public const int layoutSwipeRefresh = 2130903108;
+			public const int layoutRoot = 2130903108;
 			
 			// aapt resource value: 0x7F030045
-			public const int layoutTimes = 2130903109;
+			public const int layoutSplash = 2130903109;
 			
 			// aapt resource value: 0x7F030046
-			public const int layoutTitleBar = 2130903110;
+			public const int layoutSwipeRefresh = 2130903110;
 			
 			// aapt resource value: 0x7F030047
-			public const int lblAddFlightByFlightNumber = 2130903111;
+			public const int layoutTimes = 2130903111;
 			
 			// aapt resource value: 0x7F030048
-			public const int lblAddFlightSearchFlightNumber = 2130903112;
+			public const int layoutTitleBar = 2130903112;
 			
 			// aapt resource value: 0x7F030049
-			public const int lblAirportCount = 2130903113;
+			public const int lblAddFlightByFlightNumber = 2130903113;
 			
 			// aapt resource value: 0x7F03004A
-			public const int lblAltitude = 2130903114;
+			public const int lblAddFlightSearchFlightNumber = 2130903114;
 			
 			// aapt resource value: 0x7F03004B
-			public const int lblArrivalAirport = 2130903115;
+			public const int lblAirportCount = 2130903115;
 			
 			// aapt resource value: 0x7F03004C
-			public const int lblArrivalAirportCity = 2130903116;
+			public const int lblAltitude = 2130903116;
 			
 			// aapt resource value: 0x7F03004D
-			public const int lblArrivalAirportCode = 2130903117;
+			public const int lblArrivalAirport = 2130903117;
 			
 			// aapt resource value: 0x7F03004E
-			public const int lblArrivalAirportCountry = 2130903118;
+			public const int lblArrivalAirportCity = 2130903118;
 			
 			// aapt resource value: 0x7F03004F
-			public const int lblArrivalAirportName = 2130903119;
+			public const int lblArrivalAirportCode = 2130903119;
 			
 			// aapt resource value: 0x7F030050
-			public const int lblArrivalGate = 2130903120;
+			public const int lblArrivalAirportCountry = 2130903120;
 			
 			// aapt resource value: 0x7F030051
-			public const int lblArrivalGateLegend = 2130903121;
+			public const int lblArrivalAirportName = 2130903121;
 			
 			// aapt resource value: 0x7F030052
-			public const int lblArrivalTerminal = 2130903122;
+			public const int lblArrivalGate = 2130903122;
 			
 			// aapt resource value: 0x7F030053
-			public const int lblArrivalTime = 2130903123;
+			public const int lblArrivalGateLegend = 2130903123;
 			
 			// aapt resource value: 0x7F030054
-			public const int lblArrivalTimeAmPm = 2130903124;
+			public const int lblArrivalTerminal = 2130903124;
 			
 			// aapt resource value: 0x7F030055
-			public const int lblArrivalTimeDelay = 2130903125;
+			public const int lblArrivalTime = 2130903125;
 			
 			// aapt resource value: 0x7F030056
-			public const int lblArrivalTimeOnly = 2130903126;
+			public const int lblArrivalTimeAmPm = 2130903126;
 			
 			// aapt resource value: 0x7F030057
-			public const int lblArrivalTimeType = 2130903127;
+			public const int lblArrivalTimeDelay = 2130903127;
 			
 			// aapt resource value: 0x7F030058
-			public const int lblArrivalTimeZone = 2130903128;
+			public const int lblArrivalTimeOnly = 2130903128;
 			
 			// aapt resource value: 0x7F030059
-			public const int lblBaggageClaim = 2130903129;
+			public const int lblArrivalTimeType = 2130903129;
 			
 			// aapt resource value: 0x7F03005A
-			public const int lblBearing = 2130903130;
+			public const int lblArrivalTimeZone = 2130903130;
 			
 			// aapt resource value: 0x7F03005B
-			public const int lblButton = 2130903131;
+			public const int lblBaggageClaim = 2130903131;
 			
 			// aapt resource value: 0x7F03005C
-			public const int lblCallSign = 2130903132;
+			public const int lblBearing = 2130903132;
 			
 			// aapt resource value: 0x7F03005D
-			public const int lblCheckIn = 2130903133;
+			public const int lblButton = 2130903133;
 			
 			// aapt resource value: 0x7F03005E
-			public const int lblCity = 2130903134;
+			public const int lblCallSign = 2130903134;
 			
 			// aapt resource value: 0x7F03005F
-			public const int lblCode = 2130903135;
+			public const int lblCheckIn = 2130903135;
 			
 			// aapt resource value: 0x7F030060
-			public const int lblConstructionNumber = 2130903136;
+			public const int lblCity = 2130903136;
 			
 			// aapt resource value: 0x7F030061
-			public const int lblCountry = 2130903137;
+			public const int lblCode = 2130903137;
 			
 			// aapt resource value: 0x7F030062
-			public const int lblDate = 2130903138;
+			public const int lblConstructionNumber = 2130903138;
 			
 			// aapt resource value: 0x7F030063
-			public const int lblDateDelivered = 2130903139;
+			public const int lblCountry = 2130903139;
 			
 			// aapt resource value: 0x7F030064
-			public const int lblDateFirstFlight = 2130903140;
+			public const int lblDate = 2130903140;
 			
 			// aapt resource value: 0x7F030065
-			public const int lblDateIndicator = 2130903141;
+			public const int lblDateDelivered = 2130903141;
 			
 			// aapt resource value: 0x7F030066
-			public const int lblDateRegistered = 2130903142;
+			public const int lblDateFirstFlight = 2130903142;
 			
 			// aapt resource value: 0x7F030067
-			public const int lblDepartureAirport = 2130903143;
+			public const int lblDateIndicator = 2130903143;
 			
 			// aapt resource value: 0x7F030068
-			public const int lblDepartureAirportCity = 2130903144;
+			public const int lblDateRegistered = 2130903144;
 			
 			// aapt resource value: 0x7F030069
-			public const int lblDepartureAirportCode = 2130903145;
+			public const int lblDepartureAirport = 2130903145;
 			
 			// aapt resource value: 0x7F03006A
-			public const int lblDepartureAirportCountry = 2130903146;
+			public const int lblDepartureAirportCity = 2130903146;
 			
 			// aapt resource value: 0x7F03006B
-			public const int lblDepartureAirportName = 2130903147;
+			public const int lblDepartureAirportCode = 2130903147;
 			
 			// aapt resource value: 0x7F03006C
-			public const int lblDepartureGate = 2130903148;
+			public const int lblDepartureAirportCountry = 2130903148;
 			
 			// aapt resource value: 0x7F03006D
-			public const int lblDepartureTerminal = 2130903149;
+			public const int lblDepartureAirportName = 2130903149;
 			
 			// aapt resource value: 0x7F03006E
-			public const int lblDepartureTime = 2130903150;
+			public const int lblDepartureGate = 2130903150;
 			
 			// aapt resource value: 0x7F03006F
-			public const int lblDepartureTimeAmPm = 2130903151;
+			public const int lblDepartureTerminal = 2130903151;
 			
 			// aapt resource value: 0x7F030070
-			public const int lblDepartureTimeDelay = 2130903152;
+			public const int lblDepartureTime = 2130903152;
 			
 			// aapt resource value: 0x7F030071
-			public const int lblDepartureTimeOnly = 2130903153;
+			public const int lblDepartureTimeAmPm = 2130903153;
 			
 			// aapt resource value: 0x7F030072
-			public const int lblDepartureTimeType = 2130903154;
+			public const int lblDepartureTimeDelay = 2130903154;
 			
 			// aapt resource value: 0x7F030073
-			public const int lblDepartureTimeZone = 2130903155;
+			public const int lblDepartureTimeOnly = 2130903155;
 			
 			// aapt resource value: 0x7F030074
-			public const int lblDewpoint = 2130903156;
+			public const int lblDepartureTimeType = 2130903156;
 			
 			// aapt resource value: 0x7F030075
-			public const int lblDistanceFlown = 2130903157;
+			public const int lblDepartureTimeZone = 2130903157;
 			
 			// aapt resource value: 0x7F030076
-			public const int lblDistanceRemaining = 2130903158;
+			public const int lblDewpoint = 2130903158;
 			
 			// aapt resource value: 0x7F030077
-			public const int lblDistanceTotal = 2130903159;
+			public const int lblDistanceFlown = 2130903159;
 			
 			// aapt resource value: 0x7F030078
-			public const int lblElapsed = 2130903160;
+			public const int lblDistanceRemaining = 2130903160;
 			
 			// aapt resource value: 0x7F030079
-			public const int lblEngines = 2130903161;
+			public const int lblDistanceTotal = 2130903161;
 			
 			// aapt resource value: 0x7F03007A
-			public const int lblFlightNumber = 2130903162;
+			public const int lblElapsed = 2130903162;
 			
 			// aapt resource value: 0x7F03007B
-			public const int lblFlightNumberAirline = 2130903163;
+			public const int lblEngines = 2130903163;
 			
 			// aapt resource value: 0x7F03007C
-			public const int lblFlightStatus = 2130903164;
+			public const int lblFlightNumber = 2130903164;
 			
 			// aapt resource value: 0x7F03007D
-			public const int lblFlightSubstatus = 2130903165;
+			public const int lblFlightNumberAirline = 2130903165;
 			
 			// aapt resource value: 0x7F03007E
-			public const int lblFoodRetailServices = 2130903166;
+			public const int lblFlightStatus = 2130903166;
 			
 			// aapt resource value: 0x7F03007F
-			public const int lblFromTo = 2130903167;
+			public const int lblFlightSubstatus = 2130903167;
 			
 			// aapt resource value: 0x7F030080
-			public const int lblFromToStrikeThru = 2130903168;
+			public const int lblFoodRetailServices = 2130903168;
 			
 			// aapt resource value: 0x7F030081
-			public const int lblGettingTo = 2130903169;
+			public const int lblFromTo = 2130903169;
 			
 			// aapt resource value: 0x7F030082
-			public const int lblHeading = 2130903170;
+			public const int lblFromToStrikeThru = 2130903170;
 			
 			// aapt resource value: 0x7F030083
-			public const int lblHumidity = 2130903171;
+			public const int lblGettingTo = 2130903171;
 			
 			// aapt resource value: 0x7F030084
-			public const int lblImmigrationCustoms = 2130903172;
+			public const int lblHeading = 2130903172;
 			
 			// aapt resource value: 0x7F030085
-			public const int lblLastUpdated = 2130903173;
+			public const int lblHumidity = 2130903173;
 			
 			// aapt resource value: 0x7F030086
-			public const int lblLatitude = 2130903174;
+			public const int lblImmigrationCustoms = 2130903174;
 			
 			// aapt resource value: 0x7F030087
-			public const int lblLongitude = 2130903175;
+			public const int lblLastUpdated = 2130903175;
 			
 			// aapt resource value: 0x7F030088
-			public const int lblLounge = 2130903176;
+			public const int lblLatitude = 2130903176;
 			
 			// aapt resource value: 0x7F030089
-			public const int lblModel = 2130903177;
+			public const int lblLongitude = 2130903177;
 			
 			// aapt resource value: 0x7F03008A
-			public const int lblModelNumber = 2130903178;
+			public const int lblLounge = 2130903178;
 			
 			// aapt resource value: 0x7F03008B
-			public const int lblName = 2130903179;
+			public const int lblModel = 2130903179;
 			
 			// aapt resource value: 0x7F03008C
-			public const int lblNoFlights = 2130903180;
+			public const int lblModelNumber = 2130903180;
 			
 			// aapt resource value: 0x7F03008D
-			public const int lblOverall = 2130903181;
+			public const int lblName = 2130903181;
 			
 			// aapt resource value: 0x7F03008E
-			public const int lblOwner = 2130903182;
+			public const int lblNoFlights = 2130903182;
 			
 			// aapt resource value: 0x7F03008F
-			public const int lblPhase = 2130903183;
+			public const int lblOverall = 2130903183;
 			
 			// aapt resource value: 0x7F030090
-			public const int lblPressure = 2130903184;
+			public const int lblOwner = 2130903184;
 			
 			// aapt resource value: 0x7F030091
-			public const int lblRemaining = 2130903185;
+			public const int lblPhase = 2130903185;
 			
 			// aapt resource value: 0x7F030092
-			public const int lblScheduledArrivalTime = 2130903186;
+			public const int lblPressure = 2130903186;
 			
 			// aapt resource value: 0x7F030093
-			public const int lblScheduledDepartureTime = 2130903187;
+			public const int lblRemaining = 2130903187;
 			
 			// aapt resource value: 0x7F030094
-			public const int lblScheduledTime = 2130903188;
+			public const int lblScheduledArrivalTime = 2130903188;
 			
 			// aapt resource value: 0x7F030095
-			public const int lblSecurityCheck = 2130903189;
+			public const int lblScheduledDepartureTime = 2130903189;
 			
 			// aapt resource value: 0x7F030096
-			public const int lblSeries = 2130903190;
+			public const int lblScheduledTime = 2130903190;
 			
 			// aapt resource value: 0x7F030097
-			public const int lblSkies = 2130903191;
+			public const int lblSecurityCheck = 2130903191;
 			
 			// aapt resource value: 0x7F030098
-			public const int lblSpeed = 2130903192;
+			public const int lblSeries = 2130903192;
 			
 			// aapt resource value: 0x7F030099
-			public const int lblStatus = 2130903193;
+			public const int lblSkies = 2130903193;
 			
 			// aapt resource value: 0x7F03009A
-			public const int lblStatusTime = 2130903194;
+			public const int lblSpeed = 2130903194;
 			
 			// aapt resource value: 0x7F03009B
-			public const int lblStickyHeader = 2130903195;
+			public const int lblStatus = 2130903195;
 			
 			// aapt resource value: 0x7F03009C
-			public const int lblTailNumber = 2130903196;
+			public const int lblStatusTime = 2130903196;
 			
 			// aapt resource value: 0x7F03009D
-			public const int lblTemp = 2130903197;
+			public const int lblStickyHeader = 2130903197;
 			
 			// aapt resource value: 0x7F03009E
-			public const int lblTerminalFacilities = 2130903198;
+			public const int lblTailNumber = 2130903198;
 			
 			// aapt resource value: 0x7F03009F
-			public const int lblTitle = 2130903199;
+			public const int lblTemp = 2130903199;
 			
 			// aapt resource value: 0x7F0300A0
-			public const int lblTransponder = 2130903200;
+			public const int lblTerminalFacilities = 2130903200;
 			
 			// aapt resource value: 0x7F0300A1
-			public const int lblVisibility = 2130903201;
+			public const int lblTitle = 2130903201;
 			
 			// aapt resource value: 0x7F0300A2
-			public const int lblVRate = 2130903202;
+			public const int lblTransponder = 2130903202;
 			
 			// aapt resource value: 0x7F0300A3
-			public const int lblWiFi = 2130903203;
+			public const int lblVisibility = 2130903203;
 			
 			// aapt resource value: 0x7F0300A4
-			public const int lblWindDescription = 2130903204;
+			public const int lblVRate = 2130903204;
 			
 			// aapt resource value: 0x7F0300A5
-			public const int lblWindDirectionSpeed = 2130903205;
+			public const int lblWiFi = 2130903205;
 			
 			// aapt resource value: 0x7F0300A6
-			public const int listViewAirlines = 2130903206;
+			public const int lblWindDescription = 2130903206;
 			
 			// aapt resource value: 0x7F0300A7
-			public const int listViewAirportArrivals = 2130903207;
+			public const int lblWindDirectionSpeed = 2130903207;
 			
 			// aapt resource value: 0x7F0300A8
-			public const int listViewAirportDepartures = 2130903208;
+			public const int listViewAirlines = 2130903208;
 			
 			// aapt resource value: 0x7F0300A9
-			public const int listViewAirports = 2130903209;
+			public const int listViewAirportArrivals = 2130903209;
 			
 			// aapt resource value: 0x7F0300AA
-			public const int listViewCountries = 2130903210;
+			public const int listViewAirportDepartures = 2130903210;
 			
 			// aapt resource value: 0x7F0300AB
-			public const int listViewFlights = 2130903211;
+			public const int listViewAirports = 2130903211;
 			
 			// aapt resource value: 0x7F0300AC
-			public const int menu_aircraft = 2130903212;
+			public const int listViewCountries = 2130903212;
 			
 			// aapt resource value: 0x7F0300AD
-			public const int menu_delete = 2130903213;
+			public const int listViewFlights = 2130903213;
 			
 			// aapt resource value: 0x7F0300AE
-			public const int menu_departure = 2130903214;
+			public const int menu_aircraft = 2130903214;
 			
 			// aapt resource value: 0x7F0300AF
-			public const int menu_flightdata = 2130903215;
+			public const int menu_delete = 2130903215;
 			
 			// aapt resource value: 0x7F0300B0
-			public const int navarrivaltab = 2130903216;
+			public const int menu_departure = 2130903216;
 			
 			// aapt resource value: 0x7F0300B1
-			public const int navbar = 2130903217;
+			public const int menu_flightdata = 2130903217;
 			
 			// aapt resource value: 0x7F0300B2
-			public const int navdeparturetab = 2130903218;
+			public const int navarrivaltab = 2130903218;
 			
 			// aapt resource value: 0x7F0300B3
-			public const int navmap = 2130903219;
+			public const int navbar = 2130903219;
 			
 			// aapt resource value: 0x7F0300B4
-			public const int OnTimeArrivals = 2130903220;
+			public const int navdeparturetab = 2130903220;
 			
 			// aapt resource value: 0x7F0300B5
-			public const int OnTimeDepartures = 2130903221;
+			public const int navmap = 2130903221;
 			
 			// aapt resource value: 0x7F0300B6
-			public const int progBar = 2130903222;
+			public const int OnTimeArrivals = 2130903222;
 			
 			// aapt resource value: 0x7F0300B7
-			public const int progressBar = 2130903223;
+			public const int OnTimeDepartures = 2130903223;
 			
 			// aapt resource value: 0x7F0300B8
-			public const int refresh = 2130903224;
+			public const int progBar = 2130903224;
 			
 			// aapt resource value: 0x7F0300B9
-			public const int relMain = 2130903225;
+			public const int progressBar = 2130903225;
 			
 			// aapt resource value: 0x7F0300BA
-			public const int scrollViewAirportInfo = 2130903226;
+			public const int refresh = 2130903226;
 			
 			// aapt resource value: 0x7F0300BB
-			public const int search = 2130903227;
+			public const int relMain = 2130903227;
 			
 			// aapt resource value: 0x7F0300BC
-			public const int searchControl = 2130903228;
+			public const int scrollViewAirportInfo = 2130903228;
 			
 			// aapt resource value: 0x7F0300BD
-			public const int searchCtrl = 2130903229;
+			public const int search = 2130903229;
 			
 			// aapt resource value: 0x7F0300BE
-			public const int switchAddAirportsIBrowseToMyAirports = 2130903230;
+			public const int searchControl = 2130903230;
 			
 			// aapt resource value: 0x7F0300BF
-			public const int switchShowArrivedDepartedFlightsInLightText = 2130903231;
+			public const int searchCtrl = 2130903231;
 			
 			// aapt resource value: 0x7F0300C0
-			public const int switchUse24HourClock = 2130903232;
+			public const int switchAddAirportsIBrowseToMyAirports = 2130903232;
 			
 			// aapt resource value: 0x7F0300C1
-			public const int switchUseMetricUnits = 2130903233;
+			public const int switchShowArrivedDepartedFlightsInLightText = 2130903233;
 			
 			// aapt resource value: 0x7F0300C2
-			public const int tblRowAddAirportsIBrowseToMyAirports = 2130903234;
+			public const int switchUse24HourClock = 2130903234;
 			
 			// aapt resource value: 0x7F0300C3
-			public const int tblRowShowArrivedDepartedFlightsInLightText = 2130903235;
+			public const int switchUseMetricUnits = 2130903235;
 			
 			// aapt resource value: 0x7F0300C4
-			public const int tblRowUse24HourClock = 2130903236;
+			public const int tblRowAddAirportsIBrowseToMyAirports = 2130903236;
 			
 			// aapt resource value: 0x7F0300C5
-			public const int tblRowUseMetricUnits = 2130903237;
+			public const int tblRowShowArrivedDepartedFlightsInLightText = 2130903237;
 			
 			// aapt resource value: 0x7F0300C6
-			public const int textViewMessageStatus = 2130903238;
+			public const int tblRowUse24HourClock = 2130903238;
 			
 			// aapt resource value: 0x7F0300C7
-			public const int textViewStickyHeader = 2130903239;
+			public const int tblRowUseMetricUnits = 2130903239;
 			
 			// aapt resource value: 0x7F0300C8
-			public const int txtAppInfo = 2130903240;
+			public const int textViewMessageStatus = 2130903240;
 			
 			// aapt resource value: 0x7F0300C9
-			public const int txtTitle = 2130903241;
+			public const int textViewStickyHeader = 2130903241;
 			
 			// aapt resource value: 0x7F0300CA
-			public const int viewSeparator = 2130903242;
+			public const int txtAppInfo = 2130903242;
 			
 			// aapt resource value: 0x7F0300CB
-			public const int viewStatus = 2130903243;
+			public const int txtTitle = 2130903243;
+			
+			// aapt resource value: 0x7F0300CC
+			public const int viewSeparator = 2130903244;
+			
+			// aapt resource value: 0x7F0300CD
+			public const int viewStatus = 2130903245;
 			
 			private Id()
 			{

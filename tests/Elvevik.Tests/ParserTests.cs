@@ -233,14 +233,14 @@ namespace Elvevik.Tests
 
 		// Flight-number search (AirportFlight.FromJson), one piece after "{"identification":"
 
-		const string NumberSearchFlight = """{"number":{"default":"DY616"}},"airline":{"name":"Norwegian","code":{"iata":"DY","icao":"NAX"}},"airport":{"origin":{"name":"Newark Liberty","code":{"iata":"EWR"},"position":{"country":{"name":"United States"},"region":{"city":"Newark"}}},"destination":{"name":"Oslo Lufthavn","code":{"iata":"OSL"},"position":{"country":{"name":"Norway"},"region":{"city":"Oslo"}}}},"time":{"scheduled":{"departure":1500000000,"arrival":null}}}},""";
+		const string NumberSearchFlight = """{"number":{"default":"DY616"}},"status":{"generic":{"status":{"text":"landed"}}},"airline":{"name":"Norwegian","code":{"iata":"DY","icao":"NAX"}},"airport":{"origin":{"name":"Newark Liberty","code":{"iata":"EWR"},"position":{"country":{"name":"United States"},"region":{"city":"Newark"}}},"destination":{"name":"Oslo Lufthavn","code":{"iata":"OSL"},"position":{"country":{"name":"Norway"},"region":{"city":"Oslo"}}}},"time":{"scheduled":{"departure":1500000000,"arrival":null}}}},""";
 
 		[Fact]
 		public void NumberSearch_ReadsRouteAndScheduleOfEachFlight()
 		{
 			var flight = AirportFlight.FromJson(NumberSearchFlight);
 
-			Assert.Equal(("DY", "616", "Norwegian"), (flight.Code, flight.FlightNumber, flight.Airline));
+			Assert.Equal(("DY", "616", "Norwegian", "Landed"), (flight.Code, flight.FlightNumber, flight.Airline, flight.Status));
 			Assert.Equal(("EWR", "Newark Liberty", "Newark", "United States"), (flight.OriginAirportCode, flight.OriginAirportName, flight.OriginCity, flight.OriginCountry));
 			Assert.Equal(("OSL", "Oslo Lufthavn", "Oslo", "Norway"), (flight.DestinationAirportCode, flight.DestinationAirportName, flight.DestinationCity, flight.DestinationCountry));
 			Assert.Equal(Answers.Utc(Answers.T), flight.ScheduledDeparture);
