@@ -24,8 +24,7 @@ namespace Android.App
 	public enum Result
 	{
 		Canceled = 0,
-		Ok = -1,
-		FirstUser = 1
+		Ok = -1
 	}
 
 	public class Application : ContextWrapper
@@ -155,8 +154,6 @@ namespace Android.App
 			}, 0);
 		}
 
-		public void RunOnUiThread(Action action) => App.Host.Loop.PostDelayed(action, 0);
-
 		// ---- called by the host
 
 		internal void PerformCreate() => OnCreate(null);
@@ -209,14 +206,7 @@ namespace Android.App
 			public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler)
 			{
 				_dialog.Positive = text;
-				_dialog.OnPositive = () => handler?.Invoke(this, new DialogClickEventArgs(-1));
-				return this;
-			}
-
-			public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler)
-			{
-				_dialog.Negative = text;
-				_dialog.OnNegative = () => handler?.Invoke(this, new DialogClickEventArgs(-2));
+				_dialog.OnPositive = () => handler?.Invoke(this, new DialogClickEventArgs());
 				return this;
 			}
 
@@ -297,12 +287,6 @@ namespace Android.Content
 
 	public class DialogClickEventArgs : EventArgs
 	{
-		public DialogClickEventArgs(int which)
-		{
-			Which = which;
-		}
-
-		public int Which { get; }
 	}
 }
 
@@ -317,7 +301,6 @@ namespace Android.Content.PM
 
 	public enum ScreenOrientation
 	{
-		Unspecified = -1,
 		Portrait = 1
 	}
 
@@ -360,13 +343,7 @@ namespace Android.Content.Res
 	{
 		public ColorStateList(int[][] states, int[] colors)
 		{
-			States = states;
-			Colors = colors;
 		}
-
-		public int[][] States { get; }
-
-		public int[] Colors { get; }
 
 		public static ColorStateList ValueOf(Android.Graphics.Color color) => new ColorStateList(new[] { new int[0] }, new int[] { color });
 	}

@@ -35,8 +35,6 @@ namespace Android.Graphics
 
 		public static Color Rgb(int red, int green, int blue) => new Color(red, green, blue);
 
-		public static Color Argb(int alpha, int red, int green, int blue) => new Color(red, green, blue, alpha);
-
 		/// <summary>"#RRGGBB" or "#AARRGGBB".</summary>
 		public static Color ParseColor(string colorString)
 		{
@@ -84,7 +82,6 @@ namespace Android.Graphics
 	{
 		public enum CompressFormat
 		{
-			Jpeg,
 			Png
 		}
 
@@ -103,11 +100,7 @@ namespace Android.Graphics
 
 		public bool Compress(CompressFormat format, int quality, Stream stream)
 		{
-			var writer = new StbImageWriteSharp.ImageWriter();
-			if (format == CompressFormat.Png)
-				writer.WritePng(Pixels, Width, Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream);
-			else
-				writer.WriteJpg(Pixels, Width, Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream, quality);
+			new StbImageWriteSharp.ImageWriter().WritePng(Pixels, Width, Height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream);
 			return true;
 		}
 	}

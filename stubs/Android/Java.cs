@@ -14,8 +14,6 @@ namespace Java.Lang
 		{
 		}
 
-		public IntPtr Handle => IntPtr.Zero;
-
 		public void Dispose()
 		{
 		}

@@ -9,20 +9,17 @@ namespace Android.Speech.Tts
 {
 	public enum OperationResult
 	{
-		Success = 0,
-		Error = -1
+		Success = 0
 	}
 
 	public enum LanguageAvailableResult
 	{
-		Available = 0,
-		NotSupported = -2
+		Available = 0
 	}
 
 	public enum QueueMode
 	{
-		Flush = 0,
-		Add = 1
+		Flush = 0
 	}
 
 	public class TextToSpeech : Java.Lang.Object

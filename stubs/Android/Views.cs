@@ -44,8 +44,6 @@ namespace Android.Views
 
 		public Color BackgroundColor { get; private set; } = Color.Transparent;
 
-		public Android.Graphics.Drawables.Drawable Background { get; set; }
-
 		public int Height => 0;
 
 		public int Width => 0;
@@ -125,11 +123,6 @@ namespace Android.Views
 		{
 			child.Parent = this;
 			_children.Add(child);
-		}
-
-		public void RemoveAllViews()
-		{
-			_children.Clear();
 		}
 
 		internal override IEnumerable<View> All()
@@ -334,7 +327,6 @@ namespace Android.Views.InputMethods
 
 	public enum ImeAction
 	{
-		Unspecified = 0,
 		Done = 6
 	}
 
