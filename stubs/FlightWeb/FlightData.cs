@@ -148,6 +148,7 @@ namespace FlightWeb
 		public List<Review> Reviews = new List<Review>();
 		public Dictionary<string, string> Countries = new Dictionary<string, string>();
 		public Dictionary<string, string> CodeReplacements = new Dictionary<string, string>();
+		public HashSet<string> AsteriskCodes = new HashSet<string>();
 		public string Folder;
 
 		public static FlightData Load(string folder)
@@ -183,6 +184,7 @@ namespace FlightWeb
 				if (parts.Length == 2)
 					d.CodeReplacements[parts[1]] = parts[0];
 			}
+			d.AsteriskCodes.UnionWith(File.ReadAllText(Path.Combine(folder, "_codeAsterisk.dat")).Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
 			return d;
 		}
 
@@ -211,6 +213,22 @@ namespace FlightWeb
 			code = code.Trim().TrimEnd('*').ToUpperInvariant();
 			if (CodeReplacements.TryGetValue(code, out var original)) code = original;
 			return Airlines.FirstOrDefault(p => p.Iata == code) ?? Airlines.FirstOrDefault(p => p.Icao == code);
+		}
+
+		/// <summary>
+		/// The flight-status site's own form of an airline's code: "FJ*" for a code on the
+		/// asterisk list, the replacement for one on the substitution list (K5 gives SKG), else
+		/// the IATA code. Its tracker, live status and terminals answer only to this form.
+		/// </summary>
+		public string SiteCode(AirlineData airline)
+		{
+			if (AsteriskCodes.Contains(airline.Iata)) return airline.Iata + "*";
+			return CodeReplacements.FirstOrDefault(p => p.Value == airline.Iata).Key ?? airline.Iata;
+		}
+
+		public bool IsSiteCode(AirlineData airline, string code)
+		{
+			return string.Equals(SiteCode(airline), code?.Trim(), StringComparison.OrdinalIgnoreCase);
 		}
 
 		public AircraftData FindAircraft(string tail)

@@ -14,12 +14,12 @@ namespace FlightWeb
 		const string LocalFormat = "MM/dd/yyyy HH:mm:ss";
 
 		/// <summary>
-		/// The flights of one airline code (in the site's own form) and number.
+		/// The flights of one airline code (in the site's own form only) and number.
 		/// </summary>
 		public static List<Flight> FlightsOf(FlightData data, string code, string number, DateTime now)
 		{
 			var airline = data.FindAirline(code);
-			if (airline == null || number == null) return new List<Flight>();
+			if (airline == null || !data.IsSiteCode(airline, code) || number == null) return new List<Flight>();
 			return data.Flights(now).Where(p => p.Airline == airline && p.Row.Number == number.Trim()).OrderBy(p => p.ScheduledDeparture).ToList();
 		}
 

@@ -56,7 +56,8 @@ namespace FlightWeb
 
 		/// <summary>
 		/// The airport search: one airport a line, "apt CODE City, Country - Name", matched by
-		/// code, city or name with spaces ignored (the app sends the text without them).
+		/// code, city or name with spaces ignored (the app sends the text without them), listed
+		/// by name as a type-ahead lists them (the app puts them in its own order).
 		/// </summary>
 		public static string TypeAhead(FlightData data, string sofar, int max)
 		{
@@ -65,7 +66,7 @@ namespace FlightWeb
 			if (text.Length == 0) return "";
 			var found = data.Airports
 				.Where(p => p.Iata.StartsWith(text) || p.Icao == text || squash(p.City).Contains(text) || squash(p.Name).Contains(text))
-				.OrderBy(p => p.Iata).Take(max);
+				.OrderBy(p => p.Name).Take(max);
 			return string.Concat(found.Select(p => "apt " + p.Iata + " " + p.City + ", " + p.Country + " - " + p.Name + "\n"));
 		}
 

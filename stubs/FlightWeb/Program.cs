@@ -88,10 +88,10 @@ namespace FlightWeb
 			// The flight-status site.
 			app.MapGet("/www.flightstats.com/v2/flight-tracker/{code}/{number}", (string code, string number, HttpRequest r) =>
 				Results.Text(FlightStats.TrackerPage(data, code, number, Int(r, "year"), Int(r, "month"), Int(r, "date"), Long(r, "flightId"), clock()), Html));
-			app.MapGet("/www.flightstats.com/v2/api-next/flick/{flightId}", (string flightId) => {
+			app.MapGet("/www.flightstats.com/v2/api-next/flick/{flightId}", (string flightId, HttpRequest r) => {
 				var now = clock();
 				var flight = long.TryParse(flightId, out var id) ? data.FindFlight(id, now) : null;
-				return flight == null ? Results.NotFound() : Results.Text(FlightStats.FlickJson(flight, now), JsonType);
+				return flight == null || !data.IsSiteCode(flight.Airline, r.Query["airline"]) ? Results.NotFound() : Results.Text(FlightStats.FlickJson(flight, now), JsonType);
 			});
 			app.MapGet("/www.flightstats.com/v2/flight-details/{code}/{number}", (string code, string number, HttpRequest r) => {
 				var id = Long(r, "flightId");
@@ -102,7 +102,7 @@ namespace FlightWeb
 				(string code, string number, string flightId) => {
 					var now = clock();
 					var flight = long.TryParse(flightId, out var id) ? data.FindFlight(id, now) : null;
-					return flight == null ? Results.NotFound() : Results.Text(FlightStats.ExtendedDetailsJson(flight, now), JsonType);
+					return flight == null || !data.IsSiteCode(flight.Airline, code) ? Results.NotFound() : Results.Text(FlightStats.ExtendedDetailsJson(flight, now), JsonType);
 				});
 
 			// The aircraft site.

@@ -45,12 +45,13 @@ namespace Elvevik.Tests
 		}
 
 		/// <summary>
-		/// Runs the loop until the screen holds the text, for at most the given time.
+		/// Runs the loop until the screen holds the text (or, with gone, no longer holds it), for
+		/// at most the given time.
 		/// </summary>
-		public static string WaitFor(this Phone phone, string text, int ms = 10000)
+		public static string WaitFor(this Phone phone, string text, bool gone = false, int ms = 15000)
 		{
 			var screen = phone.Do("show");
-			for (var waited = 0; !screen.Contains(text) && waited < ms; waited += 100)
+			for (var waited = 0; screen.Contains(text) == gone && waited < ms; waited += 100)
 				screen = phone.Do("wait 100");
 			return screen;
 		}
