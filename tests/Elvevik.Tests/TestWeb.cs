@@ -8,12 +8,12 @@ namespace Elvevik.Tests
 {
 	/// <summary>
 	/// The replacement web server, started once in process on a free loopback port, with the
-	/// phone's web routes pointed at it. Its clock stands at noon UTC today, so the same flights
-	/// are scheduled, in the air or landed whenever the tests run.
+	/// phone's web routes pointed at it. Its clock stands at noon UTC on one day, so the same
+	/// flights are scheduled, in the air, late, canceled or landed whenever the tests run.
 	/// </summary>
 	static class TestWeb
 	{
-		public static readonly DateTime Noon = DateTime.UtcNow.Date.AddHours(12);
+		public static readonly DateTime Noon = new DateTime(2026, 3, 10, 12, 0, 0, DateTimeKind.Utc);
 
 		static string _url;
 
