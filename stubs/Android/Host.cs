@@ -243,19 +243,17 @@ namespace Android.App
 
 		public static readonly XNamespace AndroidNs = "http://schemas.android.com/apk/res/android";
 
-		/// <summary>The name of a resource constant, through the app's ResourceDesignerAttribute.</summary>
-		public static string ResourceName(string kind, int id)
-		{
-			var designer = AppAssembly.GetCustomAttribute<ResourceDesignerAttribute>();
-			var type = AppAssembly.GetType(designer.FullName + "+" + kind);
-			var field = type?.GetFields().FirstOrDefault(f => f.IsLiteral && (int)f.GetRawConstantValue() == id);
-			return field?.Name;
-		}
+		/// <summary>A nested class of the app's resource class (Id, Layout...), through its ResourceDesignerAttribute.</summary>
+		static Type ResourceClass(string kind) =>
+			AppAssembly.GetType(AppAssembly.GetCustomAttribute<ResourceDesignerAttribute>().FullName + "+" + kind);
+
+		/// <summary>The name of a resource constant.</summary>
+		public static string ResourceName(string kind, int id) =>
+			ResourceClass(kind)?.GetFields().FirstOrDefault(f => f.IsLiteral && (int)f.GetRawConstantValue() == id)?.Name;
 
 		public static int ResourceId(string kind, string name)
 		{
-			var designer = AppAssembly.GetCustomAttribute<ResourceDesignerAttribute>();
-			var field = AppAssembly.GetType(designer.FullName + "+" + kind)?.GetField(name);
+			var field = ResourceClass(kind)?.GetField(name);
 			return field == null ? 0 : (int)field.GetRawConstantValue();
 		}
 

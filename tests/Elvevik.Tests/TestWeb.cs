@@ -41,7 +41,7 @@ namespace Elvevik.Tests
 		/// </summary>
 		public static Phone Phone(string dataDir = null)
 		{
-			var url = Url;
+			_ = Url;	// starts the server and routes the phone to it
 			return TestPhone.Started(dataDir);
 		}
 	}
