@@ -198,7 +198,8 @@ namespace Elvevik.Tests
 			var phone = TestWeb.Phone();
 			foreach (var flight in FlightsByNumber(phone, "N7", 621))
 				ElvevikApp.Database.AddMyFlight(new FlightInfo(flight));
-			var screen = phone.Do("tap btnMyFlights", "wait 100");
+			phone.Do("tap btnMyFlights");
+			var screen = phone.WaitFor("lblStickyHeader");
 			Assert.Equal(5, RowCount(screen));
 			Assert.Contains("[1] " + TestWeb.Noon.ToString("ddd d MMM"), screen);
 			Assert.Contains("lblStickyHeader TextView \"" + TestWeb.Noon.AddDays(-1).ToString("ddd d MMM") + "\"", screen);

@@ -21,7 +21,7 @@ namespace Elvevik.Tests
 			var screen = phone.Do("button positive");
 			Assert.DoesNotContain("btnMyFlights", screen);
 
-			screen = phone.Do("wait 1700");
+			screen = phone.WaitFor("btnArrivalsDepartures Button");
 			Assert.Contains("btnArrivalsDepartures Button", screen);
 			Assert.Contains("btnMyFlights Button", screen);
 			Assert.Contains("btnSettings Button", screen);
@@ -54,7 +54,7 @@ namespace Elvevik.Tests
 			Directory.CreateDirectory(Path.Combine(dataDir, "files"));
 			File.WriteAllText(Path.Combine(dataDir, "files", "Elvevik.db"), "not a database");
 
-			var screen = TestPhone.Started(dataDir).Do("show");
+			var screen = TestPhone.Started(dataDir, "An error occured").Do("show");
 			Assert.Contains("An error occured while opening the Elvevik database.", screen);
 			Assert.DoesNotContain("btnMyFlights", screen);
 		}

@@ -22,14 +22,14 @@ namespace Elvevik.Tests
 
 		/// <summary>
 		/// A phone whose app has the storage permission, started and waited for until its
-		/// buttons show.
+		/// buttons (or the given text) show.
 		/// </summary>
-		public static Phone Started(string dataDir = null)
+		public static Phone Started(string dataDir = null, string shown = "btnArrivalsDepartures Button")
 		{
 			dataDir = dataDir ?? NewDataDir();
 			File.WriteAllText(Path.Combine(dataDir, "permissions.txt"), Android.Manifest.Permission.WriteExternalStorage + "\n");
 			var phone = new Phone(dataDir);
-			phone.Do("wait 1700");
+			phone.WaitFor(shown);
 			return phone;
 		}
 
