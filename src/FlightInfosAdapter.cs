@@ -108,13 +108,8 @@ namespace Elvevik
 		}
 		public void UpdateFlight(FlightInfo flight)
 		{
-			// An existing flight is identified by departure airport, arrival airport and scheduled
-			// departure, not by reference; a flight with no match is ignored rather than added.
-			var curr = _items.FirstOrDefault(
-				p => p.BehavesAs == FlightInfoViewModel.Behavior.FlightInfo &&
-					p.FlightInfo.DepartureAirport.Code == flight.DepartureAirport.Code &&
-					p.FlightInfo.ArrivalAirport.Code == flight.ArrivalAirport.Code &&
-					p.FlightInfo.DepartureTime.Scheduled.GetValueOrDefault() == flight.DepartureTime.Scheduled.GetValueOrDefault());
+			// A flight with no match is ignored rather than added.
+			var curr = _items.FirstOrDefault(p => IsSameFlight(p, flight));
 			if (curr != null)
 			{
 				//Replacing existing record
@@ -128,14 +123,18 @@ namespace Elvevik
 		}
 		public void RemoveFlight(FlightInfo flight)
 		{
-			// The flight is identified as in UpdateFlight, since the caller's copy is another object.
-			var curr = _items.Single(
-				p => p.BehavesAs == FlightInfoViewModel.Behavior.FlightInfo &&
-					p.FlightInfo.DepartureAirport.Code == flight.DepartureAirport.Code &&
-					p.FlightInfo.ArrivalAirport.Code == flight.ArrivalAirport.Code &&
-					p.FlightInfo.DepartureTime.Scheduled.GetValueOrDefault() == flight.DepartureTime.Scheduled.GetValueOrDefault());
+			var curr = _items.Single(p => IsSameFlight(p, flight));
 			_items.Remove(curr);
 			NotifyDataSetChanged();
+		}
+		private static bool IsSameFlight(FlightInfoViewModel item, FlightInfo flight)
+		{
+			// An existing flight is identified by departure airport, arrival airport and scheduled
+			// departure, not by reference, since the caller's copy is another object.
+			return item.BehavesAs == FlightInfoViewModel.Behavior.FlightInfo &&
+				item.FlightInfo.DepartureAirport.Code == flight.DepartureAirport.Code &&
+				item.FlightInfo.ArrivalAirport.Code == flight.ArrivalAirport.Code &&
+				item.FlightInfo.DepartureTime.Scheduled.GetValueOrDefault() == flight.DepartureTime.Scheduled.GetValueOrDefault();
 		}
 		public void AllowDeletion(bool allow)
 		{
