@@ -510,8 +510,8 @@ namespace Elvevik
             if (int.TryParse(element, out timex))
                 scheduleArrival = DateTimeHelper.DateTimeFromUnixTime(timex);
 
-            // The status is read as the airport boards read it, since a flight shown or kept needs
-            // one.
+            // The status text is the field the airport boards read, capitalised as they do, since
+            // a flight shown or kept needs one.
             string status = null;
             parser = new StringParser(json);
             if (!parser.skipToEndOf("\"generic\":{\"status\":{\"text\":\"") || !parser.extractTo("\"", ref status) || status.Length == 0)
