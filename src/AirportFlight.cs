@@ -474,8 +474,7 @@ namespace Elvevik
             if (!parser.skipToEndOf("\"airport\":{\"origin\":") || !parser.extractTo(",\"destination\":", ref element))
                 return null;
 
-            // The timezone outputs are thrown away, so this flight keeps offsets of 0.
-            GetAirportDetails(element, out originAirportName, out originAirportCode, out originCountry, out originCity, out string _, out int _);
+            GetAirportDetails(element, out originAirportName, out originAirportCode, out originCountry, out originCity, out string originTimezoneName, out int originTimezoneOffset);
 
             string destAirportCode = null;
             string destAirportName = null;
@@ -485,7 +484,7 @@ namespace Elvevik
             if (!parser.skipToEndOf("\"destination\":") || !parser.extractTo("\"time\":", ref element))
                 return null;
 
-            GetAirportDetails(element, out destAirportName, out destAirportCode, out destCountry, out destCity, out string _, out int _);
+            GetAirportDetails(element, out destAirportName, out destAirportCode, out destCountry, out destCity, out string destTimezoneName, out int destTimezoneOffset);
 
             DateTime? scheduledDeparture = null;
             int timex = 0;
@@ -531,6 +530,10 @@ namespace Elvevik
                 DestinationAirportName = destAirportName,
                 DestinationCity = destCity,
                 DestinationCountry = destCountry,
+                OriginTimezoneName = originTimezoneName,
+                OriginTimezoneOffset = originTimezoneOffset,
+                DestTimezoneName = destTimezoneName,
+                DestTimezoneOffset = destTimezoneOffset,
                 ScheduledDeparture = scheduledDeparture,
                 ScheduledArrival = scheduleArrival,
             };

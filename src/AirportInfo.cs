@@ -47,9 +47,10 @@ namespace Elvevik
 
                 string flightElement = null;
 
-                // Each flight is cut at "}}}},". Cutting drops the closing braces, so they are
-                // added back before parsing. Flights that fail to parse are skipped.
-                while (parser.skipToStartOf("{\"flight\":") && parser.extractTo("}}}},", ref flightElement))
+                // Each flight is cut at "}}}},", the last one of the list at "}}}}]". Cutting drops
+                // the closing braces, so they are added back before parsing. Flights that fail to
+                // parse are skipped.
+                while (parser.skipToStartOf("{\"flight\":") && (parser.extractTo("}}}},", ref flightElement) || parser.extractTo("}}}}]", ref flightElement)))
                 {
                     flightElement = flightElement + "}}}}";
                     var arrival = AirportFlight.FromJson(flightElement, true, airport, airlines);
@@ -68,7 +69,7 @@ namespace Elvevik
 
                 string flightElement = null;
 
-                while (parser.skipToStartOf("{\"flight\":") && parser.extractTo("}}}},", ref flightElement))
+                while (parser.skipToStartOf("{\"flight\":") && (parser.extractTo("}}}},", ref flightElement) || parser.extractTo("}}}}]", ref flightElement)))
                 {
                     flightElement = flightElement + "}}}}";
                     var arrival = AirportFlight.FromJson(flightElement, false, airport, airlines);

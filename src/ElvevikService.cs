@@ -926,8 +926,9 @@ namespace Elvevik {
 				}                   
 
 				// The flight id is looked up once and then kept on the flight, so later refreshes
-				// skip the tracker page scrape.
-				if (flight.FlightId == null) {
+				// skip the tracker page scrape. A flight read back from the database keeps a
+				// missing id as an empty one.
+				if (string.IsNullOrEmpty(flight.FlightId)) {
 					var fid = GetFlightId(flight.Code, flight.FlightNumber, departureTime.Value.Date, flight.DepartureAirport.Code, flight.ArrivalAirport.Code, out exception);
 
 					if (fid == null) {

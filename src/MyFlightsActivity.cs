@@ -40,6 +40,10 @@ namespace Elvevik
         /// leaves the label alone.
         /// </summary>
         private DateTime _lastRefresh;
+        /// <summary>
+        /// The number of flights the last refresh sent, which its result is compared with.
+        /// </summary>
+        private int _refreshFlightCount;
 
         private RelativeLayout _layoutRoot;
         private LinearLayout _layoutTitleBar;
@@ -273,10 +277,10 @@ namespace Elvevik
                 return;
             }
 
-            // Fewer results than flights: zero results reads "these flights", a partial result
-            // reads "some flights". The warning is shown but the returned flights are still
+            // Fewer results than flights sent: zero results reads "these flights", a partial
+            // result reads "some flights". The warning is shown but the returned flights are still
             // applied.
-            if (e.Result.Count < _adapter.FlightCount)
+            if (e.Result.Count < _refreshFlightCount)
             {
                 string msg = $"Sorry, information about {(e.Result.Count == 0 ? "these" : "some")} flights isn't available.";
                 ShowStatusMessage(StatusMessageType.Warning, msg);
@@ -432,9 +436,9 @@ namespace Elvevik
                 ShowProgressBar(true);
                 ShowStatusMessage(StatusMessageType.Informational, "Updating flight information...");
 
-                // Arrived flights are not sent, so a result smaller than the list counts as
-                // missing data.
+                // Arrived flights are not sent, so the result is compared with the flights sent.
                 IEnumerable<FlightInfo> flights = _adapter.GetNonArrivedFlights();
+                _refreshFlightCount = flights.Count();
                 IElvevikService svc = new ElvevikService(this.FilesDir.Path);
                 svc.GetFlightUpdatedInfosCompleted += Svc_GetFlightUpdatedInfosCompleted;
                 svc.GetFlightUpdatedInfos(flights);

@@ -58,6 +58,12 @@ namespace Elvevik.Tests
 			return found;
 		}
 
+		/// <summary>
+		/// The time of the service's last refresh of flights, which holds back another within two
+		/// minutes; a new start of the app has none.
+		/// </summary>
+		static readonly FieldInfo LastRefresh = typeof(ElvevikService).GetField("LastGetFlightInfosRequest", BindingFlags.NonPublic | BindingFlags.Static);
+
 		static int RowCount(string screen)
 		{
 			return Regex.Matches(screen, @"^\s+\[\d+\]", RegexOptions.Multiline).Count;
@@ -140,6 +146,8 @@ namespace Elvevik.Tests
 			phone.Do("tap btnArrivalsDepartures", "item arrivalsListViewAirport 0");
 			var screen = phone.WaitFor("Get later flights");
 			Assert.Contains("== OSL - Oslo Gardermoen Airport ==", screen);
+			// the page's last flight, the one ending its list, is shown too
+			Assert.Matches(@"\| Amsterdam \(AMS\) \| N7 542 Nordlys Airways\n\s+\[\d+\] Get later flights", screen);
 			var count = RowCount(screen);
 			Assert.Matches("navarrivaltab=\"Arrivals \\(\\d+\\)\" navdeparturetab=\"Departures \\(\\d+\\)\"", screen);
 
@@ -204,10 +212,18 @@ namespace Elvevik.Tests
 			Assert.Contains("[1] " + TestWeb.Noon.ToString("ddd d MMM"), screen);
 			Assert.Contains("lblStickyHeader TextView \"" + TestWeb.Noon.AddDays(-1).ToString("ddd d MMM") + "\"", screen);
 
+			LastRefresh.SetValue(null, null);
 			phone.Do("menu refresh");
 			screen = phone.WaitFor("Updated just now", ms: 30000);
 			Assert.Contains("| Arrived |", screen);
 			Assert.Contains("| En-route |", screen);
+
+			// with an arrived flight listed, a refresh sends the others only and misses none
+			LastRefresh.SetValue(null, null);
+			phone.Do("menu refresh");
+			screen = phone.WaitFor("Updating flight information...", gone: true, ms: 30000);
+			Assert.Contains("Updated just now", screen);
+			Assert.DoesNotContain("Sorry", screen);
 
 			screen = phone.Do("menu delete", "tap chkSelectArrived", "tap fabDeleteFlights");
 			Assert.Equal(3, RowCount(screen));
@@ -233,7 +249,8 @@ namespace Elvevik.Tests
 		[Fact]
 		public void AddFlightByFlightNumberAddsThePickedFlightToMyFlights()
 		{
-			var phone = TestWeb.Phone();
+			var dataDir = TestPhone.NewDataDir();
+			var phone = TestWeb.Phone(dataDir);
 			phone.Do("tap btnMyFlights", "tap fabAddFlight", "tap fabAddFlightByFlightNumber", "tap buttonSelectAirline");
 			phone.WaitFor("Fjordfly");
 			var screen = phone.Do("type searchCtrl fjord");
@@ -245,6 +262,15 @@ namespace Elvevik.Tests
 			Assert.Contains("== My Flights ==", screen);
 			Assert.Contains("FJ 811", screen);
 			Assert.Equal("811", ElvevikApp.Database.GetMyFlights().Single().FlightNumber);
+
+			// after a new start the kept flight, read back from the database, refreshes
+			LastRefresh.SetValue(null, null);
+			phone = TestWeb.Phone(dataDir);
+			phone.Do("tap btnMyFlights", "menu refresh");
+			screen = phone.WaitFor("| Arrived |", ms: 30000);
+			Assert.Contains("| Arrived |", screen);
+			Assert.DoesNotContain("Sorry", screen);
+			Assert.DoesNotContain(" late", screen);
 		}
 
 		[Fact]
