@@ -160,10 +160,8 @@ namespace Elvevik
 				// Round the distance up if it has arrived.
 				if (arrivalTime.Actual != null)
 				{
-					// Once landed, any remaining distance is folded into the total, so flown
-					// equals total. For example, total 1000 and flown 980 become total 1000, flown
-					// 1000, remaining 0.
-					kmTotal += kmRemaining;
+					// Once landed, flown is rounded up to the total, which stays as it is. For
+					// example, total 1000 and flown 980 become total 1000, flown 1000, remaining 0.
 					kmFlown = kmTotal;
 					kmRemaining = 0;
 				}

@@ -148,7 +148,7 @@ namespace Elvevik.Tests
 
 		[Theory]
 		[InlineData("\"local\":{\"departureTimeString\":\"07/14/2017 10:05:00\"},\"isActualDeparture\":true", "300.7", "120", "En-route", 300, 120, 180)]
-		[InlineData("\"local\":{\"arrivalTimeString\":\"07/14/2017 10:05:00\"},\"isActualArrival\":true", "500", "510", "Arrived", 500, 500, 0)]
+		[InlineData("\"local\":{\"arrivalTimeString\":\"07/14/2017 10:05:00\"},\"isActualArrival\":true", "500", "480", "Arrived", 500, 500, 0)]
 		public void Update_SetsTheReportedTimeStatusAndDistances(string times, string total, string flown, string status, int kmTotal, int kmFlown, int kmRemaining)
 		{
 			var stored = Tracked();
