@@ -282,8 +282,8 @@ namespace FlightWeb
 		}
 
 		/// <summary>
-		/// The reviews page: the average overall score (1-10) and each category as a percentage
-		/// (an average 1-5 score times 20). An airport without reviews has no rating block.
+		/// The reviews page: the overall score as a percentage (the average 1-10 score times 10) and each
+		/// category as a percentage (an average 1-5 score times 20). An airport without reviews has no rating block.
 		/// </summary>
 		public static string ReviewsPage(FlightData data, AirportData a)
 		{
@@ -294,8 +294,8 @@ namespace FlightWeb
 			if (reviews.Count == 0) {
 				sb.Append("<p>No reviews yet. Be the first to review this airport.</p>\n");
 			} else {
-				var overall = (int)Math.Round(reviews.Average(p => p.Overall));
-				sb.Append("<div class=\"rating\"><span id=\"rating-overall2\" data-value=\"" + overall + "\">" + overall + "</span> / 10, " +
+				var overall = (int)Math.Round(reviews.Average(p => p.Overall) * 10);
+				sb.Append("<div class=\"rating\"><span id=\"rating-overall2\" data-value=\"" + overall + "\">" + overall + "%</span>, " +
 					reviews.Count + " reviews</div>\n<ul class=\"rating-categories\">\n");
 				var names = new[] { "Getting to the airport", "Check-in", "Security check", "Terminal facilities", "WiFi",
 					"Food and retail services", "Immigration/customs", "Lounge", "Baggage claim" };
