@@ -124,21 +124,24 @@ namespace Elvevik
 				{
 					JToken jt = JObject.Parse(pp);
 					jt = jt.SelectToken("props");
-					// Without "props", the method returns with only default values and does not
-					// attempt the text scans below.
-					if (jt == null) return ap;
-					ap.Phase = JsonHelper.GetProperty(jt, "initialState.flightTracker.flight.flightNote.phase");
-					// The page can report "Landed" before the caller treats the flight as landed;
-					// in that case it is shown as "Landing".
-					if (ap.Phase == "Landed" && !hasLanded) ap.Phase = "Landing";
-					ap.CallSign = JsonHelper.GetProperty(jt, "initialState.flightTracker.flight.positional.flexTrack.callsign");
-					ap.Bearing = JsonHelper.GetProperty(jt, "initialState.flightTracker.flight.positional.flexTrack.bearing");
-					ap.Heading = JsonHelper.GetProperty(jt, "initialState.flightTracker.flight.positional.flexTrack.heading");
+					// Without "props", the flight note is left at its defaults; the text scans
+					// below still run.
+					if (jt != null)
+					{
+						ap.Phase = JsonHelper.GetProperty(jt, "initialState.flightTracker.flight.flightNote.phase");
+						// The page can report "Landed" before the caller treats the flight as landed;
+						// in that case it is shown as "Landing".
+						if (ap.Phase == "Landed" && !hasLanded) ap.Phase = "Landing";
+						ap.CallSign = JsonHelper.GetProperty(jt, "initialState.flightTracker.flight.positional.flexTrack.callsign");
+						ap.Bearing = JsonHelper.GetProperty(jt, "initialState.flightTracker.flight.positional.flexTrack.bearing");
+						ap.Heading = JsonHelper.GetProperty(jt, "initialState.flightTracker.flight.positional.flexTrack.heading");
+					}
 				}
 			}
 			catch (Exception)
 			{
-				return ap;
+				// A page JSON that can't be read leaves the flight note at its defaults; the
+				// text scans below still run.
 			}
 
 			sp = new StringParser(json);

@@ -119,7 +119,7 @@ namespace Elvevik
 
             string country = null;
 
-            if (!parser.skipToEndOf("\"country\":{\"name\":\""))
+            if (!parser.skipToEndOf("\"country\":{") || !parser.skipToEndOf("\"name\":\""))
             {
                 return null;
             }

@@ -724,7 +724,7 @@ namespace Elvevik
             timezoneOffset = 0;
             if (parser.skipToEndOf("{\"name\":\"") && parser.extractTo("\"", ref airportName)
                 && parser.skipToEndOf("\"code\":{\"iata\":\"") && parser.extractTo("\"", ref airportCode)
-                && parser.skipToEndOf("\"country\":{\"name\":\"") && parser.extractTo("\"", ref country)
+                && parser.skipToEndOf("\"country\":{") && parser.skipToEndOf("\"name\":\"") && parser.extractTo("\"", ref country)
                 && parser.skipToEndOf("\"city\":\"") && parser.extractTo("\"", ref city))
             {
                 string seconds = null;

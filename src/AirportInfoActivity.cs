@@ -355,6 +355,7 @@ namespace Elvevik
       }
 
       text = "Getting information...";
+      _navBar.Visibility = ViewStates.Visible;
       _busyLevel++;
       ShowProgressBar(true);
       ShowStatusMessage(StatusMessageType.Informational, text);
@@ -459,9 +460,11 @@ namespace Elvevik
 
     private async void CheckStickyHeaderVisibility()
     {
-      // This method reschedules itself after every run, so it polls about every 50 ms for as long
-      // as the activity exists. The delay keeps it from tying up the UI thread.
+      // This method reschedules itself after every run, so it polls about every 50 ms until the
+      // activity finishes. The delay keeps it from tying up the UI thread.
       await System.Threading.Tasks.Task.Delay(50);
+      if (IsFinishing)
+        return;
       AirportFlightsAdapter adapter = null;
       ListView listView = null;
 

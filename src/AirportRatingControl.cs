@@ -16,7 +16,6 @@ namespace Elvevik
 
         public AirportRatingControl(Context context) : this(context, null)
         {
-            Initialize();
         }
 
         public AirportRatingControl(Context context, IAttributeSet attrs) : base(context, attrs)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Elvevik.Utility;
 
 namespace Elvevik
@@ -43,7 +44,8 @@ namespace Elvevik
 
 			// pressure - inches
 			if (!parser.skipToEndOf("\"hg\":") || !parser.extractTo(",", ref text)) return null;
-			if (int.TryParse(text, out value)) weather.PressureInches = value;
+			// Inches come with decimals, as in 29.92, and are kept to the nearest whole inch.
+			if (decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out var inches)) weather.PressureInches = (int)Math.Round(inches);
 
 			// pressure - millibars
 			if (!parser.skipToEndOf("\"hpa\":") || !parser.extractTo("}", ref text)) return null;
@@ -55,9 +57,7 @@ namespace Elvevik
 
 			// visibility - km
 			if (!parser.skipToEndOf("\"visibility\":{\"km\":") || !parser.extractTo(",", ref text)) return null;
-			// The km value is divided by 1,000,000 and truncated, so 12000000 becomes 12 and
-			// anything below 1000000 becomes 0.
-			if (int.TryParse(text, out value)) weather.VisibilityKm = value / 1000000;
+			if (int.TryParse(text, out value)) weather.VisibilityKm = value;
 
 			// visibility - miles
 			if (!parser.skipToEndOf("\"mi\":") || !parser.extractTo(",", ref text)) return null;

@@ -17,7 +17,6 @@ namespace Elvevik
 
         public AirportWeatherControl(Context context) : this(context, null)
         {
-            Initialize();
         }
 
         public AirportWeatherControl(Context context, IAttributeSet attrs) : base(context, attrs)

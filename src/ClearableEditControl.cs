@@ -24,7 +24,6 @@ namespace Elvevik
 
         public ClearableEditControl(Context context): this(context, null)
         {
-            Initialize();
         }
 
         public ClearableEditControl(Context context, Android.Util.IAttributeSet attrs) : base(context, attrs)

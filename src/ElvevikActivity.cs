@@ -65,24 +65,26 @@ namespace Elvevik
 		{
 			if (_tts != null)
 			{
-				var locale = new Locale("en-US");
+				var locale = new Locale("en", "US");
 				switch (language)
 				{
 					default:
 					case "English":
-						locale = new Locale("en-US");
+						locale = new Locale("en", "US");
 						break;
 					case "French":
-						locale = new Locale("fr-FR");
+						locale = new Locale("fr", "FR");
 						break;
 					case "German":
-						locale = new Locale("de-DE");
+						locale = new Locale("de", "DE");
 						break;
 					case "Italian":
-						locale = new Locale("it-IT");
+						locale = new Locale("it", "IT");
 						break;
 				}
-				if (_tts.IsLanguageAvailable(locale) == LanguageAvailableResult.Available)
+				// Available, CountryAvailable and CountryVarAvailable all mean the language can be
+				// set.
+				if (_tts.IsLanguageAvailable(locale) >= LanguageAvailableResult.Available)
 				{
 					_tts.SetLanguage(locale);
 				}

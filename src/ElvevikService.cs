@@ -8,6 +8,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Diagnostics;
+using System.Globalization;
 using Android.Graphics;
 using System.Reflection;
 using Elvevik.Utility;
@@ -391,7 +392,7 @@ namespace Elvevik {
 							}
 
 							if (!string.IsNullOrEmpty(imageUrl)) {
-								var bitmap = DownloadBitmapFromUrl(imageUrl);
+								using (var bitmap = DownloadBitmapFromUrl(imageUrl))
 								using (var fs = new FileStream(filename, FileMode.Create)) {
 									bitmap.Compress(Bitmap.CompressFormat.Png, 100, fs);
 								}
@@ -482,6 +483,7 @@ namespace Elvevik {
 		static GetFlightInfoParms GetFlightInfoParms = null;
 		static DateTime? LastGetFlightInfosRequest = null;
 		static FlightInfo LastFlightInfo = null;
+		static readonly object LastFlightInfoLock = new object();
 
 		public void GetFlightUpdatedInfo(FlightInfo flight) {
 			var bw = new BackgroundWorker();
@@ -500,12 +502,18 @@ namespace Elvevik {
 
 					// A request for the same code, number and departure date as the last
 					// successful one returns the stored LastFlightInfo without any network call.
-					// These statics are shared by every instance of the service.
-					if (GetFlightInfoParms != null && 
-						GetFlightInfoParms.IsRecentRequest(flight.Code, flight.FlightNumber, depDate.Value)) {
+					// These statics are shared by every instance of the service, so the key and
+					// its flight are read and set together under one lock.
+					FlightInfo lastFlightInfo = null;
+					lock (LastFlightInfoLock) {
+						if (GetFlightInfoParms != null &&
+							GetFlightInfoParms.IsRecentRequest(flight.Code, flight.FlightNumber, depDate.Value))
+							lastFlightInfo = LastFlightInfo;
+					}
+					if (lastFlightInfo != null) {
 						// The one-second wait keeps a repeated request as slow as a real one.
 						System.Threading.Thread.Sleep(1000); // allow a second to pass to simulate the web work
-						response.Result = LastFlightInfo;
+						response.Result = lastFlightInfo;
 					} else {
 						Exception exception = null;
 						var result = PrivateGetUpdatedFlightInfo(_cacheFolder, flight, out exception);
@@ -522,9 +530,11 @@ namespace Elvevik {
 						} else {
 							// The stored key keeps the date part only, so later calls for the same
 							// flight on the same day hit the shortcut above.
-							GetFlightInfoParms = new GetFlightInfoParms(flight.Code, flight.FlightNumber, depDate.Value.Date);
-							LastFlightInfo = result;
-							response.Result = LastFlightInfo;
+							lock (LastFlightInfoLock) {
+								GetFlightInfoParms = new GetFlightInfoParms(flight.Code, flight.FlightNumber, depDate.Value.Date);
+								LastFlightInfo = result;
+							}
+							response.Result = result;
 						}
 					}
 				}
@@ -801,9 +811,9 @@ namespace Elvevik {
 					ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
 					// Dates are sent day first without padding, for example 5 March 2018 becomes
-					// 5/3/2018. ToString uses the current culture, which can change the separator.
+					// 5/3/2018, whatever the device's culture.
 					var req = WebRequest.Create(string.Format("https://api.skypicker.com/flights?flyFrom={0}&to={1}&dateFrom={2}&dateTo={3}&partner=picky&direct_flights=1",
-						originAirport.Code, destAirport.Code, startDate.ToString("d/M/yyyy"), endDate.ToString("d/M/yyyy")));
+						originAirport.Code, destAirport.Code, startDate.ToString("d/M/yyyy", CultureInfo.InvariantCulture), endDate.ToString("d/M/yyyy", CultureInfo.InvariantCulture)));
 					req.CachePolicy = new RequestCachePolicy(RequestCacheLevel.BypassCache);
 					((HttpWebRequest)req).Referer = "https://www.flightradar24.com/data/flights";
 					((HttpWebRequest)req).AllowAutoRedirect = true;
@@ -1168,8 +1178,9 @@ namespace Elvevik {
 		/// first. Matching is on the upper-cased code. Example: a listed code "ab" becomes "AB*".
 		/// </summary>
 		static string FixUpCode(string code) {
-			// Both lists are downloaded once per process and kept in statics. If either download
-			// throws, both are fetched again on the next call.
+			// Both lists are downloaded once per process and kept in statics, which are set only
+			// once both are filled. If either download throws, both are fetched again on the next
+			// call.
 			if (AsteriskedCodes == null || SubstitutedCodes == null) {
 				var content = string.Empty;
 
@@ -1181,12 +1192,12 @@ namespace Elvevik {
 					}
 				}
 
-				AsteriskedCodes = new List<string>();
+				var asteriskedCodes = new List<string>();
 				// Split() with no arguments splits on any whitespace, so entries may be separated
 				// by spaces or newlines; the empty strings between separators are dropped.
 				foreach (var asteriskedCode in content.Split()) {
 					if (asteriskedCode.Length > 0)
-						AsteriskedCodes.Add(asteriskedCode);
+						asteriskedCodes.Add(asteriskedCode);
 				}
 
 				var webRequest1 = System.Net.WebRequest.Create("http://flightdata.example/elvevik/data/_codeReplace.dat");
@@ -1197,17 +1208,19 @@ namespace Elvevik {
 					}
 				}
 
-				SubstitutedCodes = new Dictionary<string, string>();
+				var substitutedCodes = new Dictionary<string, string>();
 				foreach (var substitution in content.Split()) {
 					if (substitution.Length > 0) {
 						// Each substitution entry is "FROM\TO". Entries without exactly one
-						// backslash are ignored. A duplicate FROM makes Dictionary.Add throw,
-						// which leaves SubstitutedCodes part-filled but not null.
+						// backslash are ignored. A duplicate FROM makes Dictionary.Add throw.
 						var pair = substitution.Split(new char[] { '\\' });
 						if (pair.Length == 2)
-							SubstitutedCodes.Add(pair[0], pair[1]);
+							substitutedCodes.Add(pair[0], pair[1]);
 					}
 				}
+
+				AsteriskedCodes = asteriskedCodes;
+				SubstitutedCodes = substitutedCodes;
 			}
 
 			code = code.ToUpper();
@@ -1238,10 +1251,9 @@ namespace Elvevik {
 					var url = string.Format("https://planefinder.net/flightstat/v1/getImage.php?airlineCode={0}&aircraftType={1}&skipFuzzy=1", airlineCode, aircraftType);
 
 					if (!string.IsNullOrEmpty(url)) {
-						var bitmap = DownloadBitmapFromUrl(url);
-
 						// The image is re-encoded as PNG at quality 100 before saving, whatever
 						// format the server sent.
+						using (var bitmap = DownloadBitmapFromUrl(url))
 						using (var fs = new FileStream(filename, FileMode.Create)) {
 							bitmap.Compress(Bitmap.CompressFormat.Png, 100, fs);
 						}

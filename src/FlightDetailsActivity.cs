@@ -488,12 +488,12 @@ namespace Elvevik
         }
 
         /// <summary>
-        /// Every half second, rewrites the "Updated ..." label from _lastRefresh. The loop never
-        /// exits.
+        /// Every half second, rewrites the "Updated ..." label from _lastRefresh, until the
+        /// screen finishes.
         /// </summary>
         private async void CheckLastRefreshElapsedTime()
         {
-            while (true)
+            while (!IsFinishing)
             {
                 await Task.Delay(500);
 
@@ -731,6 +731,7 @@ namespace Elvevik
         {
             _lblFlightStatus.Text = flightInfo.Status.Status;
             _lblFlightSubstatus.Text = flightInfo.Status.SubStatus;
+            _lblFlightSubstatus.Visibility = (string.IsNullOrEmpty(flightInfo.Status.SubStatus) ? ViewStates.Gone : ViewStates.Visible);
 
             _layoutHeader.SetBackgroundColor(flightInfo.Status.StatusBkgColor);
             _lblFlightStatus.SetTextColor(flightInfo.Status.StatusColor);

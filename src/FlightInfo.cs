@@ -250,9 +250,13 @@ namespace Elvevik
 				// As of format version 2
 				if (version >= 2)
 				{
-					// Version 1 data has no diverted airport, so DivertedAirport stays null for
-					// those files.
 					flight.DivertedAirport  = FlightAirportInfo.Read (br);
+				}
+				else
+				{
+					// Version 1 data has no diverted airport, so it gets the empty one that a
+					// flight that was not diverted has.
+					flight.DivertedAirport  = new FlightAirportInfo();
 				}
 
 				return flight;

@@ -125,6 +125,10 @@ namespace Elvevik
 		{
 			var curr = _items.Single(p => IsSameFlight(p, flight));
 			_items.Remove(curr);
+
+			// Sorting again puts the date separators back where flights remain.
+			Sort();
+
 			NotifyDataSetChanged();
 		}
 		private static bool IsSameFlight(FlightInfoViewModel item, FlightInfo flight)

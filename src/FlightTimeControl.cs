@@ -17,7 +17,6 @@ namespace Elvevik
 
         public FlightTimeControl(Context context) : this(context, null)
         {
-            Initialize();
         }
 
         public FlightTimeControl(Context context, IAttributeSet attrs) : base(context, attrs)

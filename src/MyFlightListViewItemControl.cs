@@ -139,10 +139,13 @@ namespace Elvevik
             if (!string.IsNullOrEmpty(fi.Logo))
             {
                 // The logo loads asynchronously. The handler must check for an empty result and
-                // hide the image, so a failed load shows no broken image.
+                // hide the image, so a failed load shows no broken image. A row reused for another
+                // flight ignores a logo that comes for the flight it showed before.
                 IElvevikService s = new ElvevikService(cacheFolder);
                 s.GetAirlineLogoCompleted += (sender, e) =>
                 {
+                    if (_flight != fi)
+                        return;
                     bool success = e.Result != null && e.Result.Length > 0;
                     if (success)
                     {

@@ -343,8 +343,8 @@ namespace Elvevik
             _fabDeleteFlights.BackgroundTintList = ColorStateList.ValueOf(ElvevikApp.BackgroundColor);
             _fabDeleteFlights.Click += _fabDeleteFlights_Click;
 
-            // The two loops are started once and never stop; they run for the life of the activity
-            // on the UI thread.
+            // The two loops are started once and stop when the activity finishes; they run on the UI
+            // thread.
             ReloadFlightsList();
             CheckLastRefreshElapsedTime();
             CheckStickyHeaderVisibility();
@@ -454,7 +454,7 @@ namespace Elvevik
         {
             // Runs every 500 ms so "Updated ..." keeps counting up between refreshes. The text is
             // written only when it changes, to avoid needless redraws.
-            while (true)
+            while (!IsFinishing)
             {
                 await Task.Delay(500);
 
@@ -488,7 +488,7 @@ namespace Elvevik
 
         private async void CheckStickyHeaderVisibility()
         {
-            while (true)
+            while (!IsFinishing)
             {
                 // Checked every 50 ms instead of on scroll, so the header date follows the top
                 // visible row.

@@ -17,6 +17,7 @@ namespace Elvevik
 		AirportsAdapter _adapter;
 		ClearableEditControl _searchCtrl;
 		ListView _listViewAirports;
+		ElvevikService _lastSearch;
 
 		public static Airport Airport { get; private set; }
 
@@ -112,11 +113,12 @@ namespace Elvevik
 		void GetAirports(string searchString)
 		{
 			// There is no busy check, so each keystroke past the threshold starts a new request,
-			// and replies may arrive in any order.
+			// and replies may arrive in any order; only the latest request's reply is shown.
 			_busyLevel++;
 			ShowProgressBar(true);
 
 			var svc = new ElvevikService(FilesDir.Path);
+			_lastSearch = svc;
 			svc.FindAirportsCompleted += Svc_FindAirportsCompleted;
 			svc.FindAirports(searchString);
 		}
@@ -138,7 +140,10 @@ namespace Elvevik
 			HideStatusMessage();
 
 			var svc = (IElvevikService)sender;
-			svc.GetAirportsCompleted -= Svc_FindAirportsCompleted;
+			svc.FindAirportsCompleted -= Svc_FindAirportsCompleted;
+
+			if (svc != _lastSearch)
+				return;
 
 			if (!e.Success || !string.IsNullOrEmpty(e.Error))
 			{

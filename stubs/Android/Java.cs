@@ -37,15 +37,19 @@ namespace Java.IO
 
 namespace Java.Util
 {
+	/// <summary>A language and a country, written "en_US" as Java writes them.</summary>
 	public class Locale : Java.Lang.Object
 	{
-		readonly string _name;
-
-		public Locale(string name)
+		public Locale(string language, string country)
 		{
-			_name = name;
+			Language = language.ToLowerInvariant();
+			Country = country.ToUpperInvariant();
 		}
 
-		public override string ToString() => _name;
+		public string Language { get; }
+
+		public string Country { get; }
+
+		public override string ToString() => Country.Length == 0 ? Language : Language + "_" + Country;
 	}
 }

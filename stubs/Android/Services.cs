@@ -1,5 +1,5 @@
-// Android stand-in: text-to-speech (what is said is printed), connectivity (always connected) and
-// the PhotoView binding (an ImageView).
+// Android stand-in: text-to-speech (a few voices; what is said is printed), connectivity (always
+// connected) and the PhotoView binding (an ImageView).
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -14,7 +14,9 @@ namespace Android.Speech.Tts
 
 	public enum LanguageAvailableResult
 	{
-		Available = 0
+		NotSupported = -2,
+		Available = 0,
+		CountryAvailable = 1
 	}
 
 	public enum QueueMode
@@ -34,7 +36,13 @@ namespace Android.Speech.Tts
 			Android.App.Host.Loop.PostDelayed(() => listener.OnInit(OperationResult.Success), 0);
 		}
 
-		public LanguageAvailableResult IsLanguageAvailable(Java.Util.Locale loc) => LanguageAvailableResult.Available;
+		/// <summary>The voices on this device.</summary>
+		static readonly string[] Voices = { "en_US", "en_GB", "fr_FR", "de_DE", "it_IT" };
+
+		/// <summary>A voice of the locale's language and country, or only of its language, or none.</summary>
+		public LanguageAvailableResult IsLanguageAvailable(Java.Util.Locale loc) =>
+			Array.IndexOf(Voices, loc.ToString()) >= 0 ? LanguageAvailableResult.CountryAvailable :
+			Array.Exists(Voices, p => p.StartsWith(loc.Language + "_")) ? LanguageAvailableResult.Available : LanguageAvailableResult.NotSupported;
 
 		public LanguageAvailableResult SetLanguage(Java.Util.Locale loc) => LanguageAvailableResult.Available;
 

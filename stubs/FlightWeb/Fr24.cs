@@ -187,7 +187,7 @@ namespace FlightWeb
 		{
 			return new {
 				latitude = a.Latitude, longitude = a.Longitude, altitude = a.ElevationFt,
-				country = new { name = a.Country, code = a.CountryCode },
+				country = new { code = a.CountryCode, name = a.Country },
 				region = new { city = a.City },
 			};
 		}
@@ -204,8 +204,7 @@ namespace FlightWeb
 
 		/// <summary>
 		/// The weather at an airport for the current hour, made up from its latitude, the season,
-		/// the local time of day and a hash. Visibility "km" carries millionths of a kilometre,
-		/// as the app's parser divides it by 1,000,000.
+		/// the local time of day and a hash.
 		/// </summary>
 		static object Weather(AirportData a, DateTime now)
 		{
@@ -236,8 +235,8 @@ namespace FlightWeb
 				metar, time = FlightData.Unix(hour), qnh = hpa,
 				dewpoint = new { celsius = dew, fahrenheit = fahrenheit(dew) },
 				humidity,
-				pressure = new { hg = (int)Math.Round(hpa * 0.02953), hpa },
-				sky = new { condition = new { text = sky }, visibility = new { km = km * 1000000, mi = (int)Math.Round(km * 0.6214), nmi = (int)Math.Round(km * 0.54) } },
+				pressure = new { hg = Math.Round(hpa * 0.02953, 2), hpa },
+				sky = new { condition = new { text = sky }, visibility = new { km, mi = (int)Math.Round(km * 0.6214), nmi = (int)Math.Round(km * 0.54) } },
 				wind = new {
 					direction = new { degree, text = kts == 0 ? null : points[(degree * 16 + 180) / 360 % 16] },
 					speed = new { kmh = (int)Math.Round(kts * 1.852), kts, mph = (int)Math.Round(kts * 1.151), text = windText },

@@ -119,10 +119,10 @@ namespace FlightWeb
 			});
 		}
 
-		/// <summary>A day-first date, d/M/yyyy; any separator is taken.</summary>
+		/// <summary>A day-first date, d/M/yyyy; null for any other form.</summary>
 		static DateTime? ParseDate(string s)
 		{
-			var parts = (s ?? "").Split(new[] { '/', '.', '-' }, StringSplitOptions.RemoveEmptyEntries);
+			var parts = (s ?? "").Split('/');
 			if (parts.Length == 3 && int.TryParse(parts[0], out var d) && int.TryParse(parts[1], out var m) && int.TryParse(parts[2], out var y)
 				&& m >= 1 && m <= 12 && d >= 1 && y >= 1 && y <= 9999 && d <= DateTime.DaysInMonth(y, m))
 				return new DateTime(y, m, d);

@@ -162,6 +162,28 @@ namespace Elvevik.Tests
 		}
 
 		[Fact]
+		public void MyFlights_Version1FlightIsReadWithNoDiversion_AndSavedAgain()
+		{
+			// A flight as format version 1 wrote it: version 1, and no diverted airport at the end.
+			var written = new MemoryStream();
+			Answers.Info().Write(new BinaryWriter(written));
+			var diverted = new MemoryStream();
+			new FlightAirportInfo().Write(new BinaryWriter(diverted));
+			var bytes = written.ToArray()[..^(int)diverted.Length];
+			var reader = new BinaryReader(new MemoryStream(bytes));
+			reader.ReadString();
+			BitConverter.GetBytes(1).CopyTo(bytes, reader.BaseStream.Position);
+
+			var flight = FlightInfo.Read(new BinaryReader(new MemoryStream(bytes)));
+			Assert.True(string.IsNullOrEmpty(flight.DivertedAirport.Code));
+
+			var saved = new MemoryStream();
+			flight.Write(new BinaryWriter(saved));
+			saved.Position = 0;
+			Assert.Equal("616", FlightInfo.Read(new BinaryReader(saved)).FlightNumber);
+		}
+
+		[Fact]
 		public void AircraftCache_FileReadsBackWhatThePageGave()
 		{
 			var file = Path.Combine(_folder, "LN-NOL.dat");

@@ -163,7 +163,13 @@ namespace Elvevik.Tests
 			screen = phone.Do("menu search", "type searchControl N7 102");
 			Assert.All(Regex.Matches(screen, @"\[\d+\] \d[^\n]*").Select(p => p.Value), row => Assert.Contains("N7 102", row));
 
-			phone.Do("back", "nav bottomNavigationBarAirport navmap");
+			// a second request while one runs is refused, spoken in the app's own language
+			screen = phone.Do("back", "menu refresh", "menu refresh");
+			Assert.Contains("says: Hang on - I'm busy!", screen);
+			Assert.DoesNotContain("TTS locale", screen);
+			phone.WaitFor("Getting information...", gone: true);
+
+			phone.Do("nav bottomNavigationBarAirport navmap");
 			screen = phone.WaitFor("<picture");
 			Assert.Contains("lblGettingTo TextView \"", screen);
 			Assert.Contains("lblTemp TextView \"", screen);

@@ -194,7 +194,7 @@ namespace Elvevik.Tests
 
 		// Airport page (AirportInfo.FromJson)
 
-		const string AirportPage = """{"schedule":{"timestamp":1500000000},"airport":{"details":{"name":"John F Kennedy","code":{"iata":"JFK"},"position":{"latitude":40.64,"longitude":-73.78,"country":{"name":"United States"},"region":{"city":"New York"}},"timezone":{"offset":-14400,"abbr":"-04"},"url":{"homepage":"http:\/\/jfk.example\/#"},"stats":{"arrivals":{"recent":{"delayAvg":12,"onTime":30,"delayed":10,"canceled":0}},"departures":{"recent":{"delayAvg":5,"onTime":8,"delayed":1,"canceled":1}}}},"weather":{"metar":"KJFK 140251Z","dewpoint":{"celsius":18,"fahrenheit":64},"humidity":80,"pressure":{"hg":29,"hpa":1012},"sky":{"condition":{"text":"Clear"}},"visibility":{"km":12000000,"mi":7,"nmi":6},"wind":{"direction":{"degree":270,"text":"West"},"speed":{"kmh":20,"kts":11,"mph":12,"text":"Mod"}},"temp":{"celsius":24,"fahrenheit":75}},"elevation":4,"arrivals":{"item":{},"data":[@A1,@A2,{}]},"departures":{"item":{},"data":[@D1,{}]},"ground":{}}}""";
+		const string AirportPage = """{"schedule":{"timestamp":1500000000},"airport":{"details":{"name":"John F Kennedy","code":{"iata":"JFK"},"position":{"latitude":40.64,"longitude":-73.78,"country":{"code":"US","name":"United States"},"region":{"city":"New York"}},"timezone":{"offset":-14400,"abbr":"-04"},"url":{"homepage":"http:\/\/jfk.example\/#"},"stats":{"arrivals":{"recent":{"delayAvg":12,"onTime":30,"delayed":10,"canceled":0}},"departures":{"recent":{"delayAvg":5,"onTime":8,"delayed":1,"canceled":1}}}},"weather":{"metar":"KJFK 140251Z","dewpoint":{"celsius":18,"fahrenheit":64},"humidity":80,"pressure":{"hg":29.92,"hpa":1012},"sky":{"condition":{"text":"Clear"}},"visibility":{"km":12,"mi":7,"nmi":6},"wind":{"direction":{"degree":270,"text":"West"},"speed":{"kmh":20,"kts":11,"mph":12,"text":"Mod"}},"temp":{"celsius":24,"fahrenheit":75}},"elevation":4,"arrivals":{"item":{},"data":[@A1,@A2,{}]},"departures":{"item":{},"data":[@D1,{}]},"ground":{}}}""";
 
 		[Fact]
 		public void AirportPage_ReadsDetailsWeatherStatsAndBothBoards()
@@ -208,7 +208,7 @@ namespace Elvevik.Tests
 			Assert.Equal(-73.78m, info.Details.Longitude);
 			Assert.Equal(("-04 GMT", "http://jfk.example/"), (info.Details.TimezoneName, info.Details.Url));
 			Assert.Equal(Answers.Utc(Answers.T - 14400), info.Details.GetLocalTime());
-			Assert.Equal(("KJFK 140251Z", 12, "West", "Moderate", 24), (info.Weather.Metar, info.Weather.VisibilityKm, info.Weather.WindDirection, info.Weather.WindSpeed, info.Weather.TempC));
+			Assert.Equal(("KJFK 140251Z", 12, 30, "West", "Moderate", 24), (info.Weather.Metar, info.Weather.VisibilityKm, info.Weather.PressureInches, info.Weather.WindDirection, info.Weather.WindSpeed, info.Weather.TempC));
 			Assert.Equal((12, 0.25), (info.ArrivalStats.AvgDelayMinutes, info.ArrivalStats.PctFlightsDelayed));
 			Assert.Equal((5, 0.1), (info.DepartureStats.AvgDelayMinutes, info.DepartureStats.PctFlightsDelayed));
 			Assert.Equal("616", Assert.Single(info.Arrivals).FlightNumber);
@@ -233,7 +233,7 @@ namespace Elvevik.Tests
 
 		// Flight-number search (AirportFlight.FromJson), one piece after "{"identification":"
 
-		const string NumberSearchFlight = """{"number":{"default":"DY616"}},"status":{"generic":{"status":{"text":"landed"}}},"airline":{"name":"Norwegian","code":{"iata":"DY","icao":"NAX"}},"airport":{"origin":{"name":"Newark Liberty","code":{"iata":"EWR"},"position":{"country":{"name":"United States"},"region":{"city":"Newark"}}},"destination":{"name":"Oslo Lufthavn","code":{"iata":"OSL"},"position":{"country":{"name":"Norway"},"region":{"city":"Oslo"}}}},"time":{"scheduled":{"departure":1500000000,"arrival":null}}}},""";
+		const string NumberSearchFlight = """{"number":{"default":"DY616"}},"status":{"generic":{"status":{"text":"landed"}}},"airline":{"name":"Norwegian","code":{"iata":"DY","icao":"NAX"}},"airport":{"origin":{"name":"Newark Liberty","code":{"iata":"EWR"},"position":{"country":{"code":"US","name":"United States"},"region":{"city":"Newark"}}},"destination":{"name":"Oslo Lufthavn","code":{"iata":"OSL"},"position":{"country":{"code":"NO","name":"Norway"},"region":{"city":"Oslo"}}}},"time":{"scheduled":{"departure":1500000000,"arrival":null}}}},""";
 
 		[Fact]
 		public void NumberSearch_ReadsRouteAndScheduleOfEachFlight()

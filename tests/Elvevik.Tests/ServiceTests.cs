@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Android.App;
@@ -60,6 +61,19 @@ namespace Elvevik.Tests
 				Assert.Equal("CPH", f.DestinationAirportCode);
 				Assert.InRange(f.ScheduledDeparture.Value.Date, today.AddDays(-1), today);
 			});
+
+			// A device whose dates are written with dots sends the same dates.
+			var dotted = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+			dotted.DateTimeFormat.DateSeparator = ".";
+			CultureInfo.DefaultThreadCurrentCulture = dotted;
+			try
+			{
+				Assert.Equal(all.Count, route(today.AddDays(-1), null).Count);
+			}
+			finally
+			{
+				CultureInfo.DefaultThreadCurrentCulture = null;
+			}
 
 			var skagerrak = route(today, "k5");
 			Assert.NotEmpty(skagerrak);
