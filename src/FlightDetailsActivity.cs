@@ -831,9 +831,11 @@ namespace Elvevik
 
             _lblArrivalAirportCode.Text = arrivalInfo.Code;
             _lblArrivalAirportCity.Text = arrivalInfo.City;
+            _lblArrivalAirportCountry.Text = arrivalInfo.Country;
+            _lblArrivalAirportName.Text = arrivalInfo.Name;
 
-            // Diverted labels are turned red here, and nothing on this path turns them back. A
-            // later refresh without a diversion keeps the red colour.
+            // Diverted labels are turned red here, and a later refresh without a diversion turns
+            // them back.
             if (isDiverted)
             {
                 _lblArrivalAirportCode.Text = flightInfo.DivertedAirport.Code;
@@ -844,6 +846,13 @@ namespace Elvevik
                 _lblArrivalAirportCountry.SetTextColor(ColorHelper.Red);
                 _lblArrivalAirportName.Text = flightInfo.DivertedAirport.Name;
                 _lblArrivalAirportName.SetTextColor(ColorHelper.Red);
+            }
+            else
+            {
+                _lblArrivalAirportCode.SetTextColor(Color.ParseColor("#303030"));
+                _lblArrivalAirportCity.SetTextColor(Color.ParseColor("#303030"));
+                _lblArrivalAirportCountry.SetTextColor(Color.ParseColor("#303030"));
+                _lblArrivalAirportName.SetTextColor(Color.ParseColor("#303030"));
             }
 
             string timeText = null;
