@@ -86,7 +86,8 @@ namespace Device
 					break;
 				case "nav":
 					var bar = Find<BottomNavigationView>(arg);
-					bar.Listener.OnNavigationItemSelected(bar.Menu.FindItem(Host.ResourceId("Id", rest)));
+					var navItem = bar.Menu.FindItem(Host.ResourceId("Id", rest)) ?? throw new PhoneException($"{arg} has no item {rest}.");
+					bar.Listener.OnNavigationItemSelected(navItem);
 					break;
 				case "swipe":
 					Find<SwipeRefreshLayout>(arg).RefreshListener.OnRefresh();
