@@ -141,7 +141,7 @@ namespace Elvevik
                     if (ActualArrival != null)    // landed
                     {
                         ts = (TimeSpan)(ActualArrival - ScheduledArrival);
-                        if (ts.TotalMinutes <= 10)  // assume 10 minutes to be on time
+                        if (ts.TotalMinutes <= FlightStatusInfo.DelayGraceMinutes)  // assume 10 minutes to be on time
                             return "On time";
                         else
                             return string.Format("Landed {0} late", DateTimeHelper.MinutesToHoursAndMins((int)ts.TotalMinutes));
@@ -149,7 +149,7 @@ namespace Elvevik
                     else if (EstimatedArrival != null)      // expected
                     {
                         ts = (TimeSpan)(EstimatedArrival - ScheduledArrival);
-                        if (ts.TotalMinutes <= 10)  // assume 10 minutes to be on time
+                        if (ts.TotalMinutes <= FlightStatusInfo.DelayGraceMinutes)  // assume 10 minutes to be on time
                             return "On time";
                         else
                             return string.Format("Arrival delayed by {0}", DateTimeHelper.MinutesToHoursAndMins((int)ts.TotalMinutes));
@@ -159,7 +159,7 @@ namespace Elvevik
                         // Unlike the other branches, a punctual actual departure returns null
                         // rather than "On time".
                         ts = (TimeSpan)(ActualDeparture - ScheduledDeparture);
-                        if (ts.TotalMinutes <= 10)  // assume 10 minutes to be on time
+                        if (ts.TotalMinutes <= FlightStatusInfo.DelayGraceMinutes)  // assume 10 minutes to be on time
                             return null;
                         else
                             return string.Format("Departed {0} late", DateTimeHelper.MinutesToHoursAndMins((int)ts.TotalMinutes));
@@ -167,7 +167,7 @@ namespace Elvevik
                     else if (EstimatedDeparture != null)    // expected
                     {
                         ts = (TimeSpan)(EstimatedDeparture - ScheduledDeparture);
-                        if (ts.TotalMinutes <= 10)  // assume 10 minutes to be on time
+                        if (ts.TotalMinutes <= FlightStatusInfo.DelayGraceMinutes)  // assume 10 minutes to be on time
                             return "On time";
                         else
                             return string.Format("Departure delayed by {0}", DateTimeHelper.MinutesToHoursAndMins((int)ts.TotalMinutes));

@@ -129,7 +129,7 @@ namespace Elvevik
       // Request code 0 comes back from flight details. If that screen pushed another airport, this
       // one closes so the new airport can open; if it pushed this same airport, the entry is
       // dropped so the user is not bounced between two copies.
-      if (requestCode == 0 && ElvevikApp.AirportStack.Any())
+      if (requestCode == ElvevikRequestCodes.FlightDetails && ElvevikApp.AirportStack.Any())
       {
         // Next back entry in stack?
         Airport nextAirport = ElvevikApp.AirportStack.Peek();
@@ -211,7 +211,7 @@ namespace Elvevik
               ShowProgressBar(false);
               Intent intent = new Intent(this, typeof(FlightDetailsActivity));
               FlightDetailsActivity.InitializeForStarting(e.Result, item);
-              StartActivityForResult(intent, 0);
+              StartActivityForResult(intent, ElvevikRequestCodes.FlightDetails);
               OverridePendingTransition(Resource.Animation.slide_up, Resource.Animation.fadeout);
             };
             ShowProgressBar(true);

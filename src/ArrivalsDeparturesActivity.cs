@@ -122,12 +122,12 @@ namespace Elvevik
 					// Request code 2 comes back from the airport details screen; it reopens only
 					// while the airport stack still holds entries, refreshing the list first so
 					// browsed airports that were saved appear.
-					case 2:
+					case ElvevikRequestCodes.AirportInfo:
 						if (ElvevikApp.AirportStack.Any())
 						{
 							ReloadAirportsList();
 							var intent = new Android.Content.Intent(this, typeof(AirportInfoActivity));
-							StartActivityForResult(intent, 2);
+							StartActivityForResult(intent, ElvevikRequestCodes.AirportInfo);
 							OverridePendingTransition(Resource.Animation.fadein, Resource.Animation.fadeout);
 						}
 						break;
@@ -168,7 +168,7 @@ namespace Elvevik
 					ElvevikApp.Database.AddAirport(airport);
 				ElvevikApp.AirportStack.Push(airport);
 				var intent = new Android.Content.Intent(this, typeof(AirportInfoActivity));
-				StartActivityForResult(intent, 2);
+				StartActivityForResult(intent, ElvevikRequestCodes.AirportInfo);
 				OverridePendingTransition(Resource.Animation.fadein, Resource.Animation.fadeout);
 			}
 		}

@@ -174,7 +174,7 @@ namespace Elvevik
             _lblDepartureTimeDelay.Visibility = ViewStates.Gone;
             // Delays of 10 minutes or less are not shown. For example, 75 minutes late is shown in
             // the badge from MinutesToHoursAndMins.
-            if (fi.Status.DepartureDelayMinutes > 10)
+            if (fi.Status.DepartureDelayMinutes > FlightStatusInfo.DelayGraceMinutes)
             {
                 string departureDelayString = DateTimeHelper.MinutesToHoursAndMins(fi.Status.DepartureDelayMinutes);
                 _lblDepartureTimeDelay.Text = fi.DepartureTime.Actual == null ? string.Format("{0} late", departureDelayString) : string.Format("{0} late", departureDelayString);
@@ -195,7 +195,7 @@ namespace Elvevik
             _lblArrivalTime.SetTextColor(isDiverted ? ColorHelper.Red : Color.ParseColor("#404040"));
             _lblArrivalTimeType.Text = fi.ArrivalTime.Type.ToUpper();
             _lblArrivalTimeDelay.Visibility = ViewStates.Gone;
-            if (fi.Status.ArrivalDelayMinutes > 10)
+            if (fi.Status.ArrivalDelayMinutes > FlightStatusInfo.DelayGraceMinutes)
             {
                 string arrivalDelayString = DateTimeHelper.MinutesToHoursAndMins(fi.Status.ArrivalDelayMinutes);
                 _lblArrivalTimeDelay.Text = fi.ArrivalTime.Actual == null ? string.Format("{0} late", arrivalDelayString) : string.Format("{0} late", arrivalDelayString);
