@@ -77,8 +77,8 @@ namespace Elvevik
 		{
 			if (_airlines == null)
 			{
-				var cachedContentFilename = (string)null;
-				var content = (string)null;
+				string cachedContentFilename = null;
+				string content = null;
 
 				if (!string.IsNullOrEmpty(cacheFolder))
 				{

@@ -60,7 +60,7 @@ namespace Elvevik
             // cancelled gives 0.25. When the total is 0 it stays 0, which avoids dividing by zero.
             int total = ret.OnTime + ret.Delayed + ret.Cancelled;
             if (total > 0)
-                ret.PctFlightsDelayed = (double)ret.Delayed / (double)total;
+                ret.PctFlightsDelayed = (double)ret.Delayed / total;
 
             return ret;
         }

@@ -105,8 +105,7 @@ namespace Elvevik
 		public void DeleteAirports(IEnumerable<string> codes)
 		{
 			// remove the airports
-			var airports = this._airports.Where(p => !codes.Contains(p.Code)).ToList();
-			_airports = airports;
+			_airports = this._airports.Where(p => !codes.Contains(p.Code)).ToList();
 
 			// write out the updated database
 			Write();

@@ -829,8 +829,6 @@ namespace Elvevik {
 
 					var flights = new List<AirportFlight>();
 
-					var data = new StringParser(responseBody);
-
 					// The reply is split on each "{"quality":" key; the first piece is the header
 					// before any flight and is dropped when FromJson returns null.
 					foreach (var flight in responseBody.Split(new string[] { "{\"quality\":" }, StringSplitOptions.None)) {
@@ -958,7 +956,6 @@ namespace Elvevik {
 				var url = string.Format("https://www.flightstats.com/v2/api-next/flick/{0}?guid={1}&airline={2}&flight={3}&flightPlan=true&rqid={4}",
 					flight.FlightId, guid, code, flight.FlightNumber, rqid);
 
-				const string userAgent = flightStatsUserAgent;
 				var referer = string.Format("https://www.flightstats.com/v2/flight-tracker/{0}/{1}?year={2}&month={3}&date={4}&flightId={5}",
 					code, flight.FlightNumber, depDate.Year, depDate.Month, depDate.Day, flight.FlightId);
 
@@ -972,7 +969,7 @@ namespace Elvevik {
 
 				using (var webClient = new WebClient()) {
 					webClient.CachePolicy = new RequestCachePolicy(RequestCacheLevel.BypassCache);
-					webClient.Headers.Add(HttpRequestHeader.UserAgent, userAgent);
+					webClient.Headers.Add(HttpRequestHeader.UserAgent, flightStatsUserAgent);
 					webClient.Headers.Add(HttpRequestHeader.Referer, referer);
 				    
 					json = webClient.DownloadString(url);
@@ -982,15 +979,12 @@ namespace Elvevik {
 
 				if (result != null) {
 					// hasLanded is true only when the arrival has an actual time.
-					var travelParms = PrivateGetAircraftTravelParms(code, result.FlightNumber, depDate, result.FlightId, result.ArrivalTime.Actual != null);
-
-					result.TravelParms = travelParms;
+					result.TravelParms = PrivateGetAircraftTravelParms(code, result.FlightNumber, depDate, result.FlightId, result.ArrivalTime.Actual != null);
 
 					// The tail number is scraped separately only when the status reply did not
 					// carry one.
 					if (string.IsNullOrEmpty(result.TailNumber)) {
-						var tailNumber = PrivateGetTailNumber(result.Code, result.FlightNumber, depDate, result.FlightId);
-						result.TailNumber = tailNumber;
+						result.TailNumber = PrivateGetTailNumber(result.Code, result.FlightNumber, depDate, result.FlightId);
 					}
 
 					// Aircraft details are fetched even when the tail number is empty; in that
@@ -1042,7 +1036,7 @@ namespace Elvevik {
 				html = webClient.DownloadString(url);
 			}
 
-			var result = (string)null;
+			string result = null;
 
 			// This marker must match the page markup exactly, including the empty subtitle
 			// paragraph; any change in the markup makes the method return null.
@@ -1121,9 +1115,7 @@ namespace Elvevik {
 				}
 			}
 
-			var atp = AircraftTravelParms.FromJson(content, hasLanded);
-
-			return atp;
+			return AircraftTravelParms.FromJson(content, hasLanded);
 		}
 
 		/// <summary>

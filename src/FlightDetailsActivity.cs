@@ -450,7 +450,7 @@ namespace Elvevik
            _navBar.SetOnNavigationItemSelectedListener(this);
             // colors and states pair up by index. Enabled and unchecked items are white; enabled
             // and checked items, the selected tab, are orange.
-            int[] colors = new int[] { (int)Color.White, (int)Color.Orange };
+            int[] colors = new int[] { Color.White, Color.Orange };
             var states = new int[][] { new int[] { Android.Resource.Attribute.StateEnabled, -Android.Resource.Attribute.StateChecked }, new int[] { Android.Resource.Attribute.StateEnabled, Android.Resource.Attribute.StateChecked } };
             _navBar.ItemTextColor = new ColorStateList(states, colors);
             _navBar.ItemIconTintList = new ColorStateList(states, colors);

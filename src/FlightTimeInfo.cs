@@ -64,21 +64,21 @@ namespace Elvevik
 
 				string timestr = JsonHelper.GetProperty (token, (isArrival) ? "scheduledGateArrival" : "scheduledGateDeparture");
 				if (timestr == null) timestr = JsonHelper.GetProperty (token, (isArrival) ? "scheduledRunwayArrival" : "scheduledRunwayDeparture");
-				if ((timestr != null) && DateTime.TryParseExact (timestr.ToString(), AirlineFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
+				if ((timestr != null) && DateTime.TryParseExact (timestr, AirlineFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
 				{
 					flightTimeInfo.Scheduled = time;
 				}
 
 				timestr = JsonHelper.GetProperty (token, (isArrival) ? "estimatedGateArrival" : "estimatedGateDeparture");
 				if (timestr == null) timestr = JsonHelper.GetProperty (token, (isArrival) ? "estimatedRunwayArrival" : "estimatedRunwayDeparture");
-				if ((timestr != null) && DateTime.TryParseExact (timestr.ToString(), AirlineFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
+				if ((timestr != null) && DateTime.TryParseExact (timestr, AirlineFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
 				{
 					flightTimeInfo.Estimated = time;
 				}
 
 				timestr = JsonHelper.GetProperty (token, (isArrival) ? "actualGateArrival" : "actualGateDeparture");
 				if (timestr == null) timestr = JsonHelper.GetProperty (token, (isArrival) ? "actualRunwayArrival" : "actualRunwayDeparture");
-				if ((timestr != null) && DateTime.TryParseExact (timestr.ToString(), AirlineFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
+				if ((timestr != null) && DateTime.TryParseExact (timestr, AirlineFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
 				{
 					flightTimeInfo.Actual = time;
 				}
@@ -108,7 +108,7 @@ namespace Elvevik
 				const string AirlineFormat = "MM/dd/yyyy HH:mm:ss";
 				DateTime time;
 				string timestr = JsonHelper.GetProperty (token, (isArrival) ? "local.arrivalTimeString" : "local.departureTimeString");
-				if ((timestr != null) && DateTime.TryParseExact (timestr.ToString(), AirlineFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
+				if ((timestr != null) && DateTime.TryParseExact (timestr, AirlineFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
 				{
 					if (JsonHelper.GetProperty (token, (isArrival) ? "isActualArrival" : "isActualDeparture") == Boolean.TrueString)
 					{
@@ -173,8 +173,7 @@ namespace Elvevik
 		public FlightTimeInfo Clone()
 		{
 			// A shallow copy is enough because the members are nullable value types.
-			FlightTimeInfo newInfo = (FlightTimeInfo) this.MemberwiseClone();
-			return newInfo;
+			return (FlightTimeInfo) this.MemberwiseClone();
 		}
 	}
 }
