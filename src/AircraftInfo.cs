@@ -122,14 +122,14 @@ namespace Elvevik
 
 			var ai = new AircraftInfo();
 
-			string encBalue = null;
+			string value = null;
 			var sp = new StringParser(html);
 
-			if (!sp.skipToEndOf("<h1>") || !sp.extractTo($"({tailNumber})", ref encBalue))
+			if (!sp.skipToEndOf("<h1>") || !sp.extractTo($"({tailNumber})", ref value))
 			{
 				return new AircraftInfo();
 			}
-			ai.LongName = encBalue.Trim();
+			ai.LongName = value.Trim();
 			ai.Age = GetKeyStringValue(sp, "Age");
 			ai.ModelNumber = GetKeyStringValue(sp, "Model");
 			ai.ConstructionNumber = GetKeyStringValue(sp, "Construction No.");
@@ -137,26 +137,26 @@ namespace Elvevik
 			ai.AdsHex = GetKeyStringValue(sp, "ADSHEX");
 
 			sp.resetPosition();
-			// When the engines cell is missing, encBalue still holds the long name from the
+			// When the engines cell is missing, value still holds the long name from the
 			// heading, which fails TryParse, so JetEngines stays 0.
-			if (sp.skipToEndOf("engines </span>") && sp.extractTo("</td>", ref encBalue))
+			if (sp.skipToEndOf("engines </span>") && sp.extractTo("</td>", ref value))
 			{
-				encBalue = encBalue.Replace("<span class=\"value\">", string.Empty).
+				value = value.Replace("<span class=\"value\">", string.Empty).
 							               Replace("</span>", string.Empty).Trim();
 			}
 			int eng = 0;
-			if (int.TryParse(encBalue, out eng))
+			if (int.TryParse(value, out eng))
 			{
 				ai.JetEngines = eng;
 			}
 
-			encBalue = GetKeyStringValue(sp, "Airline name");
+			value = GetKeyStringValue(sp, "Airline name");
 			// The airline value is markup; the name is taken from its title attribute. If the key
 			// is missing, the value is null and Airline stays null.
-			var spAirlineName = new StringParser(encBalue);
-			if (spAirlineName.skipToEndOf("title=\"") && spAirlineName.extractTo("\"", ref encBalue))
+			var spAirlineName = new StringParser(value);
+			if (spAirlineName.skipToEndOf("title=\"") && spAirlineName.extractTo("\"", ref value))
 			{
-				ai.Airline = encBalue;
+				ai.Airline = value;
 			}
 
 			ai.DateRegistered = GetKeyDateTimeValue(sp, "Registered");

@@ -119,10 +119,10 @@ namespace Elvevik
 			var sp = new StringParser(json);
 			try
 			{
-				string pp = null;
-				if (sp.skipToEndOf("__NEXT_DATA__ = ") && sp.extractTo("module={}", ref pp))
+				string nextData = null;
+				if (sp.skipToEndOf("__NEXT_DATA__ = ") && sp.extractTo("module={}", ref nextData))
 				{
-					JToken jt = JObject.Parse(pp);
+					JToken jt = JObject.Parse(nextData);
 					jt = jt.SelectToken("props");
 					// Without "props", the flight note is left at its defaults; the text scans
 					// below still run.
@@ -205,12 +205,12 @@ namespace Elvevik
 				ap.AltitudeMeters = val * 0.3048;
 			}
 
-			int val2;
+			int intVal;
 			// A null or unparseable value leaves 0.
-			int.TryParse(positionsCourseStr, out val2);
-			ap.Course = val2;
-			int.TryParse(positionsVrateMpsStr, out val2);
-			ap.VrateMps = val2;
+			int.TryParse(positionsCourseStr, out intVal);
+			ap.Course = intVal;
+			int.TryParse(positionsVrateMpsStr, out intVal);
+			ap.VrateMps = intVal;
 
 			ap.TotalFlightTimeMins = TimeStringToMinutes(flightTimeTotalStr);
 			ap.ElapsedFlightTimeMins = TimeStringToMinutes(flightTimeElapsedStr);
@@ -327,11 +327,11 @@ namespace Elvevik
 				}
 				if (tokens.Length > 0)
 				{
-					var min = 0;
-					int.TryParse(tokens[0], out min);
+					var firstNumber = 0;
+					int.TryParse(tokens[0], out firstNumber);
 					if (hrsExists) // '5h 15m' OR '5h'
 					{
-						hours = min;
+						hours = firstNumber;
 						if (tokens.Length > 1)
 						{
 							int.TryParse(tokens[1], out mins);
@@ -339,7 +339,7 @@ namespace Elvevik
 					}
 					else // '15m'
 					{
-						mins = min;
+						mins = firstNumber;
 					}
 				}
 			}

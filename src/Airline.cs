@@ -97,9 +97,9 @@ namespace Elvevik
 					request.UserAgent = "Mozilla/5.0 (Windows NT 6.1; Win64; x64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/58.0.3029.96 Safari/537.36";
 					using (var response = (HttpWebResponse)request.GetResponse())
 					{
-						using (var retStream = new StreamReader(response.GetResponseStream()))
+						using (var reader = new StreamReader(response.GetResponseStream()))
 						{
-							content = retStream.ReadToEnd();
+							content = reader.ReadToEnd();
 
 							if (cachedContentFilename != null)
 							{

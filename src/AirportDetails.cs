@@ -81,20 +81,20 @@ namespace Elvevik
             }
 
             decimal latitude;
-            string skippedString = null;
+            string coordinateText = null;
 
             if (!parser.skipToEndOf("\"latitude\":"))
             {
                 return null;
             }
 
-            if (!parser.extractTo(",", ref skippedString))
+            if (!parser.extractTo(",", ref coordinateText))
             {
                 return null;
             }
 
             // Invariant culture makes the decimal point parse the same on every device locale.
-            if (!decimal.TryParse(skippedString, NumberStyles.Number, CultureInfo.InvariantCulture, out latitude))
+            if (!decimal.TryParse(coordinateText, NumberStyles.Number, CultureInfo.InvariantCulture, out latitude))
             {
                 return null;
             }
@@ -106,12 +106,12 @@ namespace Elvevik
                 return null;
             }
 
-            if (!parser.extractTo(",", ref skippedString))
+            if (!parser.extractTo(",", ref coordinateText))
             {
                 return null;
             }
 
-            if (!decimal.TryParse(skippedString, NumberStyles.Number, CultureInfo.InvariantCulture, out longitude))
+            if (!decimal.TryParse(coordinateText, NumberStyles.Number, CultureInfo.InvariantCulture, out longitude))
             {
                 return null;
             }
@@ -195,14 +195,14 @@ namespace Elvevik
             // Backslashes and '#' are removed, which also strips JSON escaping from "\/".
             url = url.Replace("\\", string.Empty).Replace("#", string.Empty);
 
-            string json2 = null;
+            string statsJson = null;
             // The parser restarts from the top, so "stats" is found wherever it sits. The text
-            // read into json2 is never used.
+            // read into statsJson is never used.
             parser.resetPosition();
 
             if (parser.skipToEndOf("\"stats\":"))
             {
-                parser.extractTo(",\"position\":", ref json2);
+                parser.extractTo(",\"position\":", ref statsJson);
             }
 
             return new AirportDetails

@@ -227,11 +227,11 @@ namespace Elvevik
         {
             try
             {
-                var tuple = JObject.Parse(json);
+                var root = JObject.Parse(json);
 
-                var tuple1 = tuple.SelectToken("flight");
+                var flightToken = root.SelectToken("flight");
 
-                var status = JsonHelper.GetProperty(tuple1, "status.generic.status.text");
+                var status = JsonHelper.GetProperty(flightToken, "status.generic.status.text");
                 // Capitalises the first letter, so "landed" becomes "Landed" before the replace
                 // below can match it. An empty or missing status throws here, and the catch turns
                 // that into a null flight.
@@ -240,7 +240,7 @@ namespace Elvevik
                 // arrived
                 status = status.Replace("Landed", "Arrived");
 
-                var statusColor = JsonHelper.GetProperty(tuple1, "status.generic.status.color");
+                var statusColor = JsonHelper.GetProperty(flightToken, "status.generic.status.color");
                 var statusBackColor = ColorHelper.Grey;
                 // Any colour name not listed here keeps the grey default.
                 switch (statusColor)
@@ -259,7 +259,7 @@ namespace Elvevik
                         break;
                 }
 
-                var airlineCode = JsonHelper.GetProperty(tuple1, "airline.code.icao");
+                var airlineCode = JsonHelper.GetProperty(flightToken, "airline.code.icao");
 
                 // The feed names the airline by its ICAO code. Flights from airlines that are not
                 // in the list are dropped.
@@ -271,7 +271,7 @@ namespace Elvevik
                 // length off the flight number.
                 airlineCode = airline.Code;
 
-                var flightNumber = JsonHelper.GetProperty(tuple1, "identification.number.default");
+                var flightNumber = JsonHelper.GetProperty(flightToken, "identification.number.default");
                 if (flightNumber == null)
                     return null;
 
@@ -284,10 +284,10 @@ namespace Elvevik
 
                 var codeshares = new List<string>();
 
-                var tuple2 = tuple1.SelectToken("identification.codeshare");
-                if (tuple2 != null)
+                var codeshareTokens = flightToken.SelectToken("identification.codeshare");
+                if (codeshareTokens != null)
                 {
-                    foreach (var codeshareToken in tuple2.Children())
+                    foreach (var codeshareToken in codeshareTokens.Children())
                     {
                         var codeshare = codeshareToken.Value<string>();
                         if (codeshare != null)
@@ -298,10 +298,10 @@ namespace Elvevik
                             airline = airlines.FirstOrDefault((Airline p) => p.IataCode != null && codeshare.StartsWith(p.IataCode));
                             if (airline != null)
                             {
-                                var num = airline.IataCode.Length;
-                                var str1 = codeshare.Substring(num, codeshare.Length - num);
+                                var iataCodeLength = airline.IataCode.Length;
+                                var codeshareNumber = codeshare.Substring(iataCodeLength, codeshare.Length - iataCodeLength);
                                 // Puts a space after the code: "BA1234" becomes "BA 1234".
-                                codeshare = string.Format("{0} {1}", airline.IataCode, str1);
+                                codeshare = string.Format("{0} {1}", airline.IataCode, codeshareNumber);
                                 codeshares.Add(codeshare);
                             }
                         }
@@ -313,31 +313,31 @@ namespace Elvevik
                 var originTimezoneOffset = 0;
                 // The offset is in seconds from UTC, for example -28800 for UTC-8. A missing or
                 // non-integer offset drops the whole flight, because the local times depend on it.
-                var s = JsonHelper.GetProperty(tuple1, "airport.origin.timezone.offset");
+                var s = JsonHelper.GetProperty(flightToken, "airport.origin.timezone.offset");
                 if (s == null || !int.TryParse(s, out originTimezoneOffset))
                     return null;
 
-                var originTimezoneName = JsonHelper.GetProperty(tuple1, "airport.origin.timezone.abbr");
+                var originTimezoneName = JsonHelper.GetProperty(flightToken, "airport.origin.timezone.abbr");
 
                 var destTimezoneOffset = 0;
-                s = JsonHelper.GetProperty(tuple1, "airport.destination.timezone.offset");
+                s = JsonHelper.GetProperty(flightToken, "airport.destination.timezone.offset");
                 if (s == null || !int.TryParse(s, out destTimezoneOffset))
                     return null;
 
-                var destTimezoneName = JsonHelper.GetProperty(tuple1, "airport.destination.timezone.abbr");
+                var destTimezoneName = JsonHelper.GetProperty(flightToken, "airport.destination.timezone.abbr");
 
                 // The "origin" fields here hold the far end of the route: the origin for arrivals
                 // and the destination for departures. They are held in the private fields until
                 // SetOriginDestinationAirports puts them on the right side.
-                var originAirportCode = JsonHelper.GetProperty(tuple1, isArrival ? "airport.origin.code.iata" : "airport.destination.code.iata");
-                var originAirportName = JsonHelper.GetProperty(tuple1, isArrival ? "airport.origin.name" : "airport.destination.name");
+                var originAirportCode = JsonHelper.GetProperty(flightToken, isArrival ? "airport.origin.code.iata" : "airport.destination.code.iata");
+                var originAirportName = JsonHelper.GetProperty(flightToken, isArrival ? "airport.origin.name" : "airport.destination.name");
                 // Strips quotes and turns the escaped apostrophe and slash back into plain
                 // characters. A missing name throws here, and the catch turns that into a null
                 // flight.
                 originAirportName = originAirportName.Replace("\"", string.Empty).Replace("\\u0027", "'").Replace("\\/", "/");
-                var originCity = JsonHelper.GetProperty(tuple1, isArrival ? "airport.origin.position.region.city" : "airport.destination.position.region.city");
+                var originCity = JsonHelper.GetProperty(flightToken, isArrival ? "airport.origin.position.region.city" : "airport.destination.position.region.city");
                 originCity = originCity.Replace("\"", string.Empty).Replace("\\u0027", "'").Replace("\\/", "/");
-                var originCountry = JsonHelper.GetProperty(tuple1, isArrival ? "airport.origin.position.country.name" : "airport.destination.position.country.name");
+                var originCountry = JsonHelper.GetProperty(flightToken, isArrival ? "airport.origin.position.country.name" : "airport.destination.position.country.name");
                 // The country name is also shortened, so "United States" is shown as "USA".
                 originCountry = originCountry.Replace("\"", string.Empty).Replace("\\u0027", "'").Replace("\\/", "/").Replace("United States", "USA");
 
@@ -345,45 +345,45 @@ namespace Elvevik
                 int timex;
                 // Times are Unix seconds. A missing or unparsable value leaves that time null
                 // rather than dropping the flight.
-                var stemp = JsonHelper.GetProperty(tuple1, "time.scheduled.departure");
+                var stemp = JsonHelper.GetProperty(flightToken, "time.scheduled.departure");
                 if (stemp != null && int.TryParse(stemp, out timex))
                     scheduledDeparture = DateTimeHelper.DateTimeFromUnixTime(timex);
 
                 DateTime? scheduledArrival = null;
-                stemp = JsonHelper.GetProperty(tuple1, "time.scheduled.arrival");
+                stemp = JsonHelper.GetProperty(flightToken, "time.scheduled.arrival");
                 if (stemp != null && int.TryParse(stemp, out timex))
                     scheduledArrival = DateTimeHelper.DateTimeFromUnixTime(timex);
 
                 DateTime? atdep = null;
-                stemp = JsonHelper.GetProperty(tuple1, "time.real.departure");
+                stemp = JsonHelper.GetProperty(flightToken, "time.real.departure");
                 if (stemp != null && int.TryParse(stemp, out timex))
                     atdep = DateTimeHelper.DateTimeFromUnixTime(timex);
 
                 DateTime? atarr = null;
-                stemp = JsonHelper.GetProperty(tuple1, "time.real.arrival");
+                stemp = JsonHelper.GetProperty(flightToken, "time.real.arrival");
                 if (stemp != null && int.TryParse(stemp, out timex))
                     atarr = DateTimeHelper.DateTimeFromUnixTime(timex);
 
                 DateTime? estdep = null;
-                stemp = JsonHelper.GetProperty(tuple1, "time.estimated.departure");
+                stemp = JsonHelper.GetProperty(flightToken, "time.estimated.departure");
                 if (stemp != null && int.TryParse(stemp, out timex))
                     estdep = DateTimeHelper.DateTimeFromUnixTime(timex);
 
                 DateTime? estarr = null;
-                stemp = JsonHelper.GetProperty(tuple1, "time.estimated.arrival");
+                stemp = JsonHelper.GetProperty(flightToken, "time.estimated.arrival");
                 if (stemp != null && int.TryParse(stemp, out timex))
                     estarr = DateTimeHelper.DateTimeFromUnixTime(timex);
 
-                var originTerminal = JsonHelper.GetProperty(tuple1, "airport.origin.info.terminal");
-                var originBaggage = JsonHelper.GetProperty(tuple1, "airport.origin.info.baggage");
-                var originGate = JsonHelper.GetProperty(tuple1, "airport.origin.info.gate");
+                var originTerminal = JsonHelper.GetProperty(flightToken, "airport.origin.info.terminal");
+                var originBaggage = JsonHelper.GetProperty(flightToken, "airport.origin.info.baggage");
+                var originGate = JsonHelper.GetProperty(flightToken, "airport.origin.info.gate");
 
-                var destTerminal = JsonHelper.GetProperty(tuple1, "airport.destination.info.terminal");
-                var destBaggage = JsonHelper.GetProperty(tuple1, "airport.destination.info.baggage");
-                var destGate = JsonHelper.GetProperty(tuple1, "airport.destination.info.gate");
+                var destTerminal = JsonHelper.GetProperty(flightToken, "airport.destination.info.terminal");
+                var destBaggage = JsonHelper.GetProperty(flightToken, "airport.destination.info.baggage");
+                var destGate = JsonHelper.GetProperty(flightToken, "airport.destination.info.gate");
 
-                var aircraftModel = JsonHelper.GetProperty(tuple1, "aircraft.model.text");
-                var aircraftReg = JsonHelper.GetProperty(tuple1, "aircraft.registration");
+                var aircraftModel = JsonHelper.GetProperty(flightToken, "aircraft.model.text");
+                var aircraftReg = JsonHelper.GetProperty(flightToken, "aircraft.registration");
 
                 var flight = new AirportFlight
                 {
@@ -453,18 +453,17 @@ namespace Elvevik
             if (!parser.skipToEndOf("\"name\":\"") || !parser.extractTo("\"", ref airlineName))
                 return null;
 
-            string flightNumber = null;
-            // Despite the variable name, this holds the airline's IATA code and is stored as Code.
-            if (!parser.skipToEndOf("\"code\":{\"iata\":\"") || !parser.extractTo("\"", ref flightNumber))
+            string airlineCode = null;
+            if (!parser.skipToEndOf("\"code\":{\"iata\":\"") || !parser.extractTo("\"", ref airlineCode))
                 return null;
 
-            string airlineCode2 = null;
+            string flightNumber = null;
             parser = new StringParser(json);
-            if (!parser.skipToEndOf("\"default\":\"") || !parser.extractTo("\"", ref airlineCode2))
+            if (!parser.skipToEndOf("\"default\":\"") || !parser.extractTo("\"", ref flightNumber))
                 return null;
 
             // JSON = "flight": {"identification": {"number": {"default": "AA123"}}
-            airlineCode2 = airlineCode2.Replace(flightNumber, string.Empty);
+            flightNumber = flightNumber.Replace(airlineCode, string.Empty);
 
             string originAirportCode = null;
             string originAirportName = null;
@@ -499,7 +498,7 @@ namespace Elvevik
             if (int.TryParse(element, out timex))
                 scheduledDeparture = DateTimeHelper.DateTimeFromUnixTime(timex);
 
-            DateTime? scheduleArrival = null;
+            DateTime? scheduledArrival = null;
             // Continues from where the departure search stopped, so it finds the scheduled
             // arrival, not a later "arrival" key.
             if (!parser.skipToEndOf("\"arrival\":") || !parser.extractTo("}", ref element))
@@ -507,7 +506,7 @@ namespace Elvevik
 
             element = element.Replace("null", string.Empty);
             if (int.TryParse(element, out timex))
-                scheduleArrival = DateTimeHelper.DateTimeFromUnixTime(timex);
+                scheduledArrival = DateTimeHelper.DateTimeFromUnixTime(timex);
 
             // The status text is the field the airport boards read, capitalised as they do, since
             // a flight shown or kept needs one.
@@ -520,8 +519,8 @@ namespace Elvevik
             {
                 Status = Char.ToUpper(status[0]) + status.Substring(1),
                 Airline = airlineName,
-                Code = flightNumber,
-                FlightNumber = airlineCode2,
+                Code = airlineCode,
+                FlightNumber = flightNumber,
                 OriginAirportCode = originAirportCode,
                 OriginAirportName = originAirportName,
                 OriginCity = originCity,
@@ -535,7 +534,7 @@ namespace Elvevik
                 DestTimezoneName = destTimezoneName,
                 DestTimezoneOffset = destTimezoneOffset,
                 ScheduledDeparture = scheduledDeparture,
-                ScheduledArrival = scheduleArrival,
+                ScheduledArrival = scheduledArrival,
             };
         }
 
@@ -599,12 +598,12 @@ namespace Elvevik
             if (int.TryParse(element, out timex))
                 scheduledDeparture = DateTimeHelper.DateTimeFromUnixTime(timex);
 
-            DateTime? scheduleArrival = null;
+            DateTime? scheduledArrival = null;
             parser = new StringParser(json);
             if (!parser.skipToEndOf("\"aTime\":") || !parser.extractTo(",", ref element))
                 return null;
             if (int.TryParse(element, out timex))
-                scheduleArrival = DateTimeHelper.DateTimeFromUnixTime(timex);
+                scheduledArrival = DateTimeHelper.DateTimeFromUnixTime(timex);
 
             return new AirportFlight
             {
@@ -619,7 +618,7 @@ namespace Elvevik
                 DestinationCity = destAirportCity,
                 DestinationCountry = destAirportCountry,
                 ScheduledDeparture = scheduledDeparture,
-                ScheduledArrival = scheduleArrival,
+                ScheduledArrival = scheduledArrival,
             };
         }
 

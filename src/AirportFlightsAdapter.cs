@@ -105,19 +105,19 @@ namespace Elvevik
 
 			foreach (var f in _flights)
 			{
-				var c = (f.IsArrival ? f.OriginCity : f.DestinationCity);
-				var a = (f.IsArrival ? f.OriginAirportCode : f.DestinationAirportCode);
-				var n = f.Code + f.FlightNumber;
+				var city = (f.IsArrival ? f.OriginCity : f.DestinationCity);
+				var airportCode = (f.IsArrival ? f.OriginAirportCode : f.DestinationAirportCode);
+				var flightCode = f.Code + f.FlightNumber;
 
 				// The flight-code check runs twice, once as typed and once with spaces stripped,
 				// so "BA 123" also matches "BA123".
 				if ((string.IsNullOrWhiteSpace(filterText)) ||
 				    (f.Airline.ToUpper().Contains(_filterText)) ||
 				    (f.FlightNumber.ToUpper().Contains(_filterText)) ||
-				    (c.ToUpper().Contains(_filterText)) ||
-				    (a.ToUpper().Contains(_filterText)) ||
-				    (n.Contains(_filterText)) ||
-				    (n.Contains(_filterText.Replace(" ", string.Empty))))
+				    (city.ToUpper().Contains(_filterText)) ||
+				    (airportCode.ToUpper().Contains(_filterText)) ||
+				    (flightCode.Contains(_filterText)) ||
+				    (flightCode.Contains(_filterText.Replace(" ", string.Empty))))
 				{
 					_filteredFlights.Add(f);
 				}
@@ -168,12 +168,12 @@ namespace Elvevik
 
 			for (int i = 0; i < flights.Count;i++)
 			{
-				var ts = flights[i].GetScheduledTime();
+				var scheduledTime = flights[i].GetScheduledTime();
 				// Only date changes between neighbours matter, so flights must already be in time
 				// order; out-of-order input yields repeated separators.
-				if (ts.Date != dateSepFlight.SeparatorDate.Value.Date)
+				if (scheduledTime.Date != dateSepFlight.SeparatorDate.Value.Date)
 				{
-					dateSepFlight = new AirportFlight(ts.Date);
+					dateSepFlight = new AirportFlight(scheduledTime.Date);
 					newFlights.Add(dateSepFlight);
 				}
 				newFlights.Add(flights[i]);

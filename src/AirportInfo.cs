@@ -72,9 +72,9 @@ namespace Elvevik
                 while (parser.skipToStartOf("{\"flight\":") && (parser.extractTo("}}}},", ref flightElement) || parser.extractTo("}}}}]", ref flightElement)))
                 {
                     flightElement = flightElement + "}}}}";
-                    var arrival = AirportFlight.FromJson(flightElement, false, airport, airlines);
-                    if (arrival != null)
-                        departures.Add(arrival);
+                    var departure = AirportFlight.FromJson(flightElement, false, airport, airlines);
+                    if (departure != null)
+                        departures.Add(departure);
                 }
             }
 
