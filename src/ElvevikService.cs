@@ -194,8 +194,8 @@ namespace Elvevik {
 						if (parts.Length == 3) {
 							var code = parts[0];
 							var name = parts[1];
-							var areaCode = parts[2];
-							result.Add(new Airport(name, areaCode, code));
+							var city = parts[2];
+							result.Add(new Airport(name, city, code));
 						}
 					}
 
@@ -235,12 +235,12 @@ namespace Elvevik {
 					((HttpWebRequest)req).Headers.Add("Origin", "https://www.flightradar24.com");
 					((HttpWebRequest)req).Host = "api.flightradar24.com";
 
-					var text = "\"airlines\"";
+					var airlinesKey = "\"airlines\"";
 					// Read buffer of 102,400 chars (1024 * 100); each Read returns at most this
 					// many.
 					var count = 1024 * 100;
-					var cbuf = new char[count];
-					var ucbuf = 0;
+					var buffer = new char[count];
+					var charsRead = 0;
 					var sb = new StringBuilder(string.Empty);
 
 					// The elapsed time covers the request and the read, and is handed to
@@ -250,15 +250,15 @@ namespace Elvevik {
 
 					using (var webResponse = (HttpWebResponse)req.GetResponse()) {
 						using (var rdr = new StreamReader(webResponse.GetResponseStream())) {
-							string str = null;
+							string chunk = null;
 							bool keepReading;
 
 							do {
-								var n = rdr.Read(cbuf, 0, count);
+								var n = rdr.Read(buffer, 0, count);
 								if (n > 0) {
-									ucbuf += n;
-									str = new string(cbuf, 0, n);
-									sb.Append(str);
+									charsRead += n;
+									chunk = new string(buffer, 0, n);
+									sb.Append(chunk);
 								}
 
 								// Reading stops at the first chunk that contains the "airlines"
@@ -266,7 +266,7 @@ namespace Elvevik {
 								// and including that chunk is kept. The check covers the latest
 								// chunk only, so a key split across two reads is not seen and
 								// reading goes on.
-								keepReading = n > 0 && !str.Contains(text);
+								keepReading = n > 0 && !chunk.Contains(airlinesKey);
 							} while (keepReading);
 						}
 					}
@@ -380,12 +380,12 @@ namespace Elvevik {
 							using (var webResponse = (HttpWebResponse)webRequest.GetResponse()) {
 								using (var rdr = new StreamReader(webResponse.GetResponseStream())) {
 									var sp = new StringParser(rdr.ReadToEnd());
-									var text = "<img class=\"img-airport img-responsive\" src=\"";
+									var imageMarker = "<img class=\"img-airport img-responsive\" src=\"";
 
 									// If the image marker is not on the page, imageUrl stays null,
 									// nothing is cached and the result is null with Success
 									// unchanged; the page is fetched again next time.
-									if (sp.skipToEndOf(text)) {
+									if (sp.skipToEndOf(imageMarker)) {
 										sp.extractTo("\"", ref imageUrl);
 									}
 								}
@@ -754,24 +754,24 @@ namespace Elvevik {
 					((HttpWebRequest)req).AllowAutoRedirect = true;
 					((HttpWebRequest)req).UserAgent = "Mozilla/5.0 (Windows NT 6.1; Win64; x64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/58.0.3029.96 Safari/537.36";
 
-					string str = null;
+					string responseBody = null;
 
 					using (var webResponse = (HttpWebResponse)req.GetResponse()) {
 						using (var rdr = new StreamReader(webResponse.GetResponseStream())) {
-							str = rdr.ReadToEnd();
+							responseBody = rdr.ReadToEnd();
 						}
 					}
 
 					var result = new List<AirportFlight>();
 
-					var data = new StringParser(str);
+					var parser = new StringParser(responseBody);
 
 					string dataString = null;
 
 					// The flight list is cut from "data": up to the first "}}}],", then split on
 					// each "{"identification":" key. Pieces that AirportFlight.FromJson cannot
 					// read, such as the leading fragment, come back null and are skipped.
-					if (data.skipToEndOf("\"data\":") && data.extractTo("}}}],", ref dataString)) {
+					if (parser.skipToEndOf("\"data\":") && parser.extractTo("}}}],", ref dataString)) {
 						foreach (var flightJson in dataString.Split(new string[] { "{\"identification\":" }, StringSplitOptions.None)) {
 							var flight = AirportFlight.FromJson(flightJson);
 							if (flight != null)
@@ -831,10 +831,10 @@ namespace Elvevik {
 
 					// The reply is split on each "{"quality":" key; the first piece is the header
 					// before any flight and is dropped when FromJson returns null.
-					foreach (var flight in responseBody.Split(new string[] { "{\"quality\":" }, StringSplitOptions.None)) {
-						var fl = AirportFlight.FromJson(flight, originAirport, destAirport, airlineCode);
-						if (fl != null)
-							flights.Add(fl);
+					foreach (var flightJson in responseBody.Split(new string[] { "{\"quality\":" }, StringSplitOptions.None)) {
+						var flight = AirportFlight.FromJson(flightJson, originAirport, destAirport, airlineCode);
+						if (flight != null)
+							flights.Add(flight);
 					}
 
 					response.Result = flights;
@@ -1176,9 +1176,9 @@ namespace Elvevik {
 			if (AsteriskedCodes == null || SubstitutedCodes == null) {
 				var content = string.Empty;
 
-				var webRequest = System.Net.WebRequest.Create("http://flightdata.example/elvevik/data/_codeAsterisk.dat");
-				webRequest.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
-				using (var webResponse = (HttpWebResponse)webRequest.GetResponse()) {
+				var asteriskRequest = System.Net.WebRequest.Create("http://flightdata.example/elvevik/data/_codeAsterisk.dat");
+				asteriskRequest.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
+				using (var webResponse = (HttpWebResponse)asteriskRequest.GetResponse()) {
 					using (var rdr = new StreamReader(webResponse.GetResponseStream())) {
 						content = rdr.ReadToEnd();
 					}
@@ -1192,9 +1192,9 @@ namespace Elvevik {
 						asteriskedCodes.Add(asteriskedCode);
 				}
 
-				var webRequest1 = System.Net.WebRequest.Create("http://flightdata.example/elvevik/data/_codeReplace.dat");
-				webRequest1.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
-				using (var webResponse = (HttpWebResponse)webRequest1.GetResponse()) {
+				var replaceRequest = System.Net.WebRequest.Create("http://flightdata.example/elvevik/data/_codeReplace.dat");
+				replaceRequest.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
+				using (var webResponse = (HttpWebResponse)replaceRequest.GetResponse()) {
 					using (var rdr = new StreamReader(webResponse.GetResponseStream())) {
 						content = rdr.ReadToEnd();
 					}
