@@ -318,23 +318,23 @@ namespace Elvevik
 
     private void GetNewerFlights()
     {
-      string text;
+      string message;
 
       // _busyLevel allows only one service request at a time; every path that raises it must lower
       // it again in its completion handler, or all later requests are refused.
       if (_busyLevel != 0)
       {
-        text = "Hang on - I'm busy!";
-        Toast.MakeText(this, text, ToastLength.Short).Show();
-        Say(text, "English");
+        message = "Hang on - I'm busy!";
+        Toast.MakeText(this, message, ToastLength.Short).Show();
+        Say(message, "English");
         return;
       }
 
-      text = "Getting information...";
+      message = "Getting information...";
       _navBar.Visibility = ViewStates.Visible;
       _busyLevel++;
       ShowProgressBar(true);
-      ShowStatusMessage(StatusMessageType.Informational, text);
+      ShowStatusMessage(StatusMessageType.Informational, message);
       IElvevikService service = new ElvevikService(this.FilesDir.Path);
       service.GetAirportInfoCompleted += Svc_GetAirportInfoCompleted;
       // Newer pages count up from 1 (1, 2, 3...). Page 1 is the one that clears and reloads the
@@ -344,21 +344,21 @@ namespace Elvevik
 
     private void GetOlderFlights()
     {
-      string text;
+      string message;
 
       if (_busyLevel != 0)
       {
-        text = "Hang on - I'm busy!";
-        Toast.MakeText(this, text, ToastLength.Short).Show();
-        Say(text, "English");
+        message = "Hang on - I'm busy!";
+        Toast.MakeText(this, message, ToastLength.Short).Show();
+        Say(message, "English");
         return;
       }
 
-      text = "Getting information...";
+      message = "Getting information...";
       _navBar.Visibility = ViewStates.Visible;
       _busyLevel++;
       ShowProgressBar(true);
-      ShowStatusMessage(StatusMessageType.Informational, text);
+      ShowStatusMessage(StatusMessageType.Informational, message);
       IElvevikService service = new ElvevikService(this.FilesDir.Path);
       service.GetAirportInfoCompleted += Svc_GetAirportInfoCompleted;
       // Older pages count down from 0 (-1, -2...), so the handler can tell them from newer pages
@@ -413,21 +413,21 @@ namespace Elvevik
       if (_airportRating != null)
         return;
 
-      string text;
+      string message;
 
       if (_busyLevel != 0)
       {
-        text = "Hang on - I'm busy!";
-        Toast.MakeText(this, text, ToastLength.Short).Show();
-        Say(text, "English");
+        message = "Hang on - I'm busy!";
+        Toast.MakeText(this, message, ToastLength.Short).Show();
+        Say(message, "English");
         return;
       }
 
-      text = "Getting information...";
+      message = "Getting information...";
       _navBar.Visibility = ViewStates.Visible;
       _busyLevel++;
       ShowProgressBar(true);
-      ShowStatusMessage(StatusMessageType.Informational, text);
+      ShowStatusMessage(StatusMessageType.Informational, message);
       IElvevikService service = new ElvevikService(this.FilesDir.Path);
       service.GetAirportRatingCompleted += Svc_GetAirportRatingCompleted;
       service.GetAirportRating(_airport.Code);
@@ -438,21 +438,21 @@ namespace Elvevik
       if (_airportImage != null)
         return;
 
-      string text;
+      string message;
 
       if (_busyLevel != 0)
       {
-        text = "Hang on - I'm busy!";
-        Toast.MakeText(this, text, ToastLength.Short).Show();
-        Say(text, "English");
+        message = "Hang on - I'm busy!";
+        Toast.MakeText(this, message, ToastLength.Short).Show();
+        Say(message, "English");
         return;
       }
 
-      text = "Getting information...";
+      message = "Getting information...";
       _navBar.Visibility = ViewStates.Visible;
       _busyLevel++;
       ShowProgressBar(true);
-      ShowStatusMessage(StatusMessageType.Informational, text);
+      ShowStatusMessage(StatusMessageType.Informational, message);
       IElvevikService service = new ElvevikService(this.FilesDir.Path);
       service.GetAirportImageCompleted += Svc_GetAirportImageCompleted;
       service.GetAirportImage(_airport.Code);

@@ -1199,15 +1199,15 @@ namespace Elvevik
         /// </summary>
         private void AddToMyFlights()
         {
-            string result = null;
+            string message = null;
 
             // Aready updating flight info?
             if (_busyLevel != 0)
             {
-                result = "Hang on - I'm busy!";
-                Toast.MakeText(this, result, ToastLength.Short).Show();
+                message = "Hang on - I'm busy!";
+                Toast.MakeText(this, message, ToastLength.Short).Show();
 
-                this.Say(result, "English");
+                this.Say(message, "English");
                 return;
             }
 
@@ -1216,11 +1216,11 @@ namespace Elvevik
 
             this.UpdateMyFlightsMenuItem();
 
-            result = string.Format("{0} {1} added to My Flights",
+            message = string.Format("{0} {1} added to My Flights",
                                        flightInfo.Code,
                                        flightInfo.FlightNumber);
 
-            this.ShowStatusMessage(StatusMessageType.Success, result);
+            this.ShowStatusMessage(StatusMessageType.Success, message);
 
             return;
         }
@@ -1231,15 +1231,15 @@ namespace Elvevik
         /// </summary>
         private void RemoveFromMyFlights()
         {
-            string result = null;
+            string message = null;
 
             // Aready updating flight info?
             if (_busyLevel != 0)
             {
-                result = "Hang on - I'm busy!";
-                Toast.MakeText(this, result, ToastLength.Short).Show();
+                message = "Hang on - I'm busy!";
+                Toast.MakeText(this, message, ToastLength.Short).Show();
 
-                this.Say(result, "English");
+                this.Say(message, "English");
                 return;
             }
 
@@ -1248,11 +1248,11 @@ namespace Elvevik
 
             this.UpdateMyFlightsMenuItem();
 
-            result = string.Format("{0} {1} removed from My Flights",
+            message = string.Format("{0} {1} removed from My Flights",
                                        flightInfo.Code,
                                        flightInfo.FlightNumber);
 
-            this.ShowStatusMessage(StatusMessageType.Success, result);
+            this.ShowStatusMessage(StatusMessageType.Success, message);
 
             return;
         }

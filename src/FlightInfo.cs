@@ -136,22 +136,22 @@ namespace Elvevik
 				}
 
 				// Get the progress distance.
-				string totalKmStr = JsonHelper.GetProperty (rootToken, "miniTracker.totalKilometers");
-				double n = 0;
+				string kmStr = JsonHelper.GetProperty (rootToken, "miniTracker.totalKilometers");
+				double km = 0;
 				int kmTotal = 0;
-				if (!String.IsNullOrEmpty (totalKmStr))
+				if (!String.IsNullOrEmpty (kmStr))
 				{
-					// A value that fails to parse leaves n at 0, so unparsable distances count as
+					// A value that fails to parse leaves km at 0, so unparsable distances count as
 					// 0 km.
-					Double.TryParse (totalKmStr, out n);
-					kmTotal = (int) n;
+					Double.TryParse (kmStr, out km);
+					kmTotal = (int) km;
 				}
 				int kmFlown = 0;
-				totalKmStr = JsonHelper.GetProperty (rootToken, "miniTracker.kilometersFromDeparture");
-				if (!String.IsNullOrEmpty (totalKmStr))
+				kmStr = JsonHelper.GetProperty (rootToken, "miniTracker.kilometersFromDeparture");
+				if (!String.IsNullOrEmpty (kmStr))
 				{
-					Double.TryParse (totalKmStr, out n);
-					kmFlown = (int) n;
+					Double.TryParse (kmStr, out km);
+					kmFlown = (int) km;
 				}
 				int kmRemaining = kmTotal - kmFlown;
 				// Clamped because the feed can report more kilometres flown than the total.

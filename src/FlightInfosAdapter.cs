@@ -320,10 +320,10 @@ namespace Elvevik
 		}
 		private void RemoveAdornments()
 		{
-			foreach (var flight in _items.Where(
+			foreach (var separator in _items.Where(
 				p => p.BehavesAs == FlightInfoViewModel.Behavior.DateSeparator).ToList())
 			{
-				_items.Remove(flight);
+				_items.Remove(separator);
 			}
 		}
 		private void InsertAdornments()

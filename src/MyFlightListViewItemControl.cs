@@ -141,8 +141,8 @@ namespace Elvevik
                 // The logo loads asynchronously. The handler must check for an empty result and
                 // hide the image, so a failed load shows no broken image. A row reused for another
                 // flight ignores a logo that comes for the flight it showed before.
-                IElvevikService s = new ElvevikService(cacheFolder);
-                s.GetAirlineLogoCompleted += (sender, e) =>
+                IElvevikService service = new ElvevikService(cacheFolder);
+                service.GetAirlineLogoCompleted += (sender, e) =>
                 {
                     if (_flight != fi)
                         return;
@@ -154,7 +154,7 @@ namespace Elvevik
                     }
                     _imgLogo.Visibility = success ? ViewStates.Visible : ViewStates.Gone;
                 };
-                s.GetAirlineLogo(fi.Logo);
+                service.GetAirlineLogo(fi.Logo);
             }
 
             _lblFlightNumberAirline.Text = string.Format("{0} {1} {2}", fi.Code, fi.FlightNumber, fi.Airline);

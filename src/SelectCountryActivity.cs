@@ -127,9 +127,9 @@ namespace Elvevik
 			// speech.
 			if (_busyLevel != 0)
 			{
-				string s = "Hang on - I'm busy!";
-				Toast.MakeText(this, s, ToastLength.Short).Show();
-				Say(s, "English");
+				string msg = "Hang on - I'm busy!";
+				Toast.MakeText(this, msg, ToastLength.Short).Show();
+				Say(msg, "English");
 				return;
 			}
 
